@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelvinixDataLib;
-using MelvinixCommon;
-using DevExpress.XtraReports.UI;
 
 namespace MiraLin
 {

@@ -8,10 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
 using MelvinixDataLib;
 
 namespace MiraLin

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Data.SqlClient;
-using DevExpress.XtraEditors;
 using MelvinixDataLib;
 using System.Globalization;
 

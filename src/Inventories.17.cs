@@ -14,7 +14,6 @@ using System;
 using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
-using FenviLin;
 using System.Data.Linq;
 
 namespace MiraLin

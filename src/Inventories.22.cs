@@ -10,11 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using DevExpress.XtraEditors;
-using MiraLin.DataObjects;
 using MelvinixDataLib;
-using FenviLin.FillObjects;
-using MiraLin.SharedClasses;
 
 namespace MiraLin
 {

@@ -10,12 +10,9 @@
  */
 using System;
 using MelvinixDataLib;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 using System.Linq;
 using System.Data.Linq;
 using System.Collections.Generic;
-using AutoMapper;
 
 namespace MiraLin
 {

@@ -17,8 +17,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Linq;
 using System.Data.Linq.SqlClient;
-using DevExpress.XtraRichEdit;
-using DevExpress.XtraEditors;
 using System.Drawing.Drawing2D;
 using System.Data.Common;
 

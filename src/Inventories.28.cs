@@ -8,7 +8,6 @@
  * required. Non-nullable DateTime fields read as DateTime.MinValue, numbers as zero and strings as
  * null until a caller assigns them.
  */
-using MelvinixData;
 using System;
 using System.Collections.Generic;
 using System.Timers;
@@ -202,16 +201,6 @@ namespace MiraLin
         }
 
         /// <summary>
-        /// Carries only a quantity and a unit cost, with no item or date key. A row is meaningful
-        /// only next to the item it was read for, and nothing here multiplies the two values.
-        /// </summary>
-        public class ConsData
-        {
-            public double TransQty { get; set; }
-            public double UnitCostPrice { get; set; }
-        }
-
-        /// <summary>
         /// Matches ConsSUM field for field and adds Cost. Because the two are distinct types, a
         /// ConsSUM cannot be used where a ConsSUMAnalize is expected without copying each field.
         /// </summary>
@@ -304,45 +293,6 @@ namespace MiraLin
             public bool IsChange { get; set; }
         }
         //inventory Analysis
-        //inventory Qty Analysis
-        public class ItemQtyAnalysis
-        {
-            /// <summary>
-            /// Own and consignment totals per transaction kind, next to current and expected
-            /// on-hand figures. ExpectedOHQty and ExpectedConsOHQty are stored rather than
-            /// computed, so a difference from the current figures appears only after both sides are
-            /// set. Property names such as TotalGVRQty must be matched exactly wherever properties
-            /// are referenced by name, as reflection-based binding does.
-            /// </summary>
-            public string PartNumber { get; set; }
-            public string Barcode { get; set; }
-            public string Description { get; set; }
-            public double CurrentOHQty { get; set; }
-            public double CurrentConsOHQty { get; set; }
-            public double TotalGVRQty { get; set; }
-            public double TotalGVRConsQty { get; set; }
-            public double TotalCCVQty { get; set; }
-            public double TotalCCVConsQty { get; set; }
-            public double TotalIBTQty { get; set; }
-            public double TotalIBTConsQty { get; set; }
-            public double TotalInvoiceQty { get; set; }
-            public double TotalInvoiceConsQty { get; set; }
-            public double TotalCreditQty { get; set; }
-            public double TotalCreditConsQty { get; set; }
-            public double TotalAdjustQty { get; set; }
-            public double TotalAdjustConsQty { get; set; }
-            public double ExpectedOHQty { get; set; }
-            public double ExpectedConsOHQty { get; set; }
-            public double LastReceivedCost { get; set; }
-            public double TotalCost { get; set; }
-            /// <summary>
-            /// IsAlias defaults to false, so a row is treated as a plain item unless the filler
-            /// sets it.
-            /// </summary>
-            public bool IsAlias { get; set; }
-        }
-        //End inventory Qty Analysis
-
         //Import data
         public class ImpData
         {

@@ -8,10 +8,7 @@
  * GetMinQuantity runs a similar transaction query and returns the largest single positive movement
  * since a period start.
  */
-using AutoMapper;
 using MelvinixDataLib;
-using SendGrid;
-using SendGrid.Helpers.Mail;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -106,7 +103,7 @@ namespace MiraLin
         /// current on-hand figures, the movement totals split into own and consignment stock, and
         /// the expected figures taken from the transaction history.
         /// </summary>
-        private class ItemQtyAnalysis
+        public class ItemQtyAnalysis
         {
             public string PartNumber { get; set; }
             public string Description { get; set; }
@@ -176,7 +173,7 @@ namespace MiraLin
                 {
                     // Items are analysed concurrently, so results go into a ConcurrentBag and
                     // their order is lost until the sort below. Each item makes its own
-                    // GetItemAnalysis round trip, and that call opens its own SqlConnection.
+                    // GetItemAnalysis round trip.
                     Parallel.ForEach(FDB.Inventories, new ParallelOptions
                     {
                         MaxDegreeOfParallelism = Environment.ProcessorCount * 2 // Maximize parallelism
@@ -192,9 +189,8 @@ namespace MiraLin
                             {
                                 foreach (MelvinixDataLib.InventoryAlia alias in item.InventoryAlias)
                                 {
-                                    // The alias overload queries transactions under the alias
-                                    // code, and it also reads the alias's warehouse quantity and
-                                    // cost into SNQty and ActualCost.
+                                    // The alias overload takes the item's movements posted
+                                    // under the alias code.
                                     List<ItemAnalysis> itemAnalysis = GetItemAnalysis(item.PartNumber, alias.Alias, FromDate);
 
                                     // Alias rows take the current quantities and cost from the
@@ -235,9 +231,7 @@ namespace MiraLin
                             }
                             else
                             {
-                                // The two-argument overload passes the part number as its own
-                                // alias, so no alias lookup is done and SNQty and ActualCost stay
-                                // at -1.
+                                // The two-argument overload takes all the part's movements.
                                 List<ItemAnalysis> itemAnalysis = GetItemAnalysis(item.PartNumber, FromDate);
 
                                 // OnHandQty.Value and LastReceivedCost.Value throw when the column
@@ -558,23 +552,6 @@ namespace MiraLin
         }
 
         /// <summary>
-        /// One output row of the consignment report, built in ConsignmentStockAnalyze from
-        /// ConsSUMAnalize totals and the matching inventory record.
-        /// </summary>
-        public class ConsignmentStockAnalize
-        {
-            public string ItemCode { get; set; }
-            public string Description { get; set; }
-            public double ConsGRVQty { get; set; }
-            public double ConsInvQty { get; set; }
-            public double ConsCreditQty { get; set; }
-            public double OwnOHQty { get; set; }
-            public double ConsOHQty { get; set; }
-            public double ExpectedConsOHQty { get; set; }
-            public double Cost { get; set; }
-            public double VarCost { get; set; }
-        }
-        /// <summary>
         /// The numeric form of one PartNumber and DocType row from WholeSystemConsignmentAnalize.
         /// </summary>
         public class ConsData
@@ -583,173 +560,10 @@ namespace MiraLin
             public double TotalTransCost { get; set; }
             public double UnitCostPrice { get; set; }
         }
-
-        /// <summary>
-        /// Per-part consignment totals, each taken from a single DocType entry, or 0 when that
-        /// DocType is missing.
-        /// </summary>
-        public class ConsSUMAnalize
-        {
-            public string PartNumber { get; set; }
-            public double GRVQty { get; set; }
-            public double INVQty { get; set; }
-            public double CredQty { get; set; }
-            public double Cost { get; set; }
-        }
         #endregion
 
         #region Analyze Stock Movements
 
-        /// <summary>
-        /// Analyses a part under its own code; the equal arguments tell the three-argument overload
-        /// to skip the alias lookup.
-        /// </summary>
-        private static List<ItemAnalysis> GetItemAnalysis(string Partnumber, DateTime FromDate)
-        {
-            return GetItemAnalysis(Partnumber, Partnumber, FromDate);
-        }
-
-        /// <summary>
-        /// Returns one ItemAnalysis per grouped transaction since FromDate for the code in Alias.
-        /// The rows are grouped by type, reference, customer, coach, rep and date. When Alias
-        /// differs from Partnumber, each row also carries the alias's first warehouse quantity and
-        /// its cost.
-        /// </summary>
-        private static List<ItemAnalysis> GetItemAnalysis(string Partnumber, string Alias, DateTime FromDate)
-        {
-            SqlConnection conObj = new SqlConnection();
-
-            // -1 marks that no alias data was found. It stays -1 for plain parts, for unknown
-            // aliases and for aliases with no warehouse row.
-            double SNQty = -1;
-            double ActualCost = -1;
-            // Only a differing alias triggers the lookup, which runs on its own short-lived data
-            // context.
-            if (Partnumber != Alias)
-            {
-                using (var FDB = new MelvinixDataLib.MelvinixDataContext())
-                {
-                    var itemAlias = FDB.InventoryAlias.Where(x => x.Alias == Alias).FirstOrDefault();
-                    if (itemAlias != null)
-                    {
-                        // Only the first warehouse row is read, so an alias stocked in several
-                        // warehouses reports one warehouse's quantity.
-                        var itemAliasWarehouse = itemAlias.InventoryAliasWarehouses.FirstOrDefault();
-                        if (itemAliasWarehouse != null)
-                        {
-                            SNQty = (double)itemAliasWarehouse.OnHandQty;
-                            ActualCost = (double)itemAlias.AltCost;
-                        }
-                    }
-                }
-            }
-
-
-            List<ItemAnalysis> items = new List<ItemAnalysis>();
-            // The connection string comes from the MelvinixData entry in the application config,
-            // not from the connection string the consignment query is given.
-            conObj.ConnectionString = ConfigurationManager.ConnectionStrings["MelvinixData"].ConnectionString;
-            
-
-            conObj.Open();
-            SqlCommand cmd;
-            // The union covers receipts, invoices, KCN credits, adjustments, credit exchanges (RU,
-            // SDE and BDE sub-types) and CCV rows. Credit exchanges join FinanceCredit on the raw
-            // reference number, while KCN credits join on the prefixed number. GRV and CCV rows
-            // are dated by ImportStampDateTime, and the others by DatePosted.
-            cmd = new SqlCommand(@"
-                                WITH AllTrans AS (
-                                    -- GRV
-                                    SELECT T0.PartNumber, ImportStampDateTime AS [TransDate], 'GRV' AS DocType, NULL AS ReferenceNumber, NULL AS CustomerCode, NULL AS Coach, NULL AS DriverCodeSalesRepCode, Qty1 AS TransQty
-                                    FROM StockTransaction T0
-                                    INNER JOIN Supplier T1 ON T1.AccountCode = T0.TaxInvoiceNumber 
-                                    INNER JOIN PurchaseOrderHead T2 ON T2.OrderNumber = T0.YourOrderNumber AND T2.AccountCode = T0.TaxInvoiceNumber
-                                    WHERE (TransactionDocumentType = 'PO' AND TransactionDocumentSubType = 'GRV') AND T0.IsActive = 1 AND T1.IsActive = 1 AND T2.IsCanceled = 0 AND T2.IsActive = 1 AND T2.IsCompleted = 1 AND T0.PartNumber = @partnumber
-
-                                    UNION ALL
-                                    -- Invoices
-                                    SELECT T0.PartNumber, DatePosted AS [TransDate], 'INVOICE' AS DocType, T0.ReferenceNumber AS ReferenceNumber, T1.CustomerCode AS CustomerCode, T3.CoachName AS Coach, T4.DriverCodeSalesRepCode AS DriverCodeSalesRepCode, Qty1 AS TransQty
-                                    FROM StockTransaction T0
-                                    INNER JOIN FinanceSale T1 ON CAST(T0.ReferenceNumber AS NVARCHAR(50)) = CAST(T1.DocNumber AS NVARCHAR(50))
-                                    LEFT JOIN Customer T2 ON T1.CustomerCode = T2.CustomerCode
-                                    LEFT JOIN Coach T3 ON T2.CoachId = T3.CoachId
-                                    LEFT JOIN Rep T4 ON T1.RepCode = T4.RepCode
-                                    WHERE TransactionDocumentType = 'POS' AND TransactionDocumentSubType IN ('INV', 'ASB') AND T0.IsActive = 1 AND T1.MarkedAsDeleted = 0 AND T0.PartNumber = @partnumber
-
-                                    UNION ALL
-                                    -- Credits/Credit Notes
-                                    SELECT T0.PartNumber, DatePosted AS [TransDate], 'CREDIT' AS DocType, T0.ReferenceNumber AS ReferenceNumber, T1.CustomerCode AS CustomerCode, T3.CoachName AS Coach, T4.DriverCodeSalesRepCode AS DriverCodeSalesRepCode, Qty1 AS TransQty
-                                    FROM StockTransaction T0
-                                    INNER JOIN FinanceCredit T1 ON CAST('KCN' + CAST(T1.DocNumber AS NVARCHAR(50)) AS NVARCHAR(50)) = CAST(T0.ReferenceNumber AS NVARCHAR(50))
-                                    LEFT JOIN Customer T2 ON T1.CustomerCode = T2.CustomerCode
-                                    LEFT JOIN Coach T3 ON T2.CoachId = T3.CoachId
-                                    LEFT JOIN Rep T4 ON T1.RepCode = T4.RepCode
-                                    WHERE TransactionDocumentType = 'POS' AND TransactionDocumentSubType IN ('KCN') AND T0.IsActive = 1 AND T1.MarkedAsDeleted = 0 AND T0.PartNumber = @partnumber
-
-                                    UNION ALL
-                                    -- Adjustments
-                                    SELECT PartNumber, DatePosted AS [TransDate], 'ADJ' AS DocType, T0.ReferenceNumber AS ReferenceNumber, NULL AS CustomerCode, NULL AS Coach, NULL AS DriverCodeSalesRepCode, Qty1 AS TransQty
-                                    FROM StockTransaction T0
-                                    WHERE TransactionDocumentSubType = 'ADJ' AND IsActive = 1 AND T0.PartNumber = @partnumber
-
-                                    UNION ALL
-                                    -- Credit Exchanges
-                                    SELECT PartNumber, DatePosted AS [TransDate], 'RU' AS DocType, T0.ReferenceNumber AS ReferenceNumber, T1.CustomerCode AS CustomerCode, T3.CoachName AS Coach, T4.DriverCodeSalesRepCode AS DriverCodeSalesRepCode, Qty1 AS TransQty
-                                    FROM StockTransaction T0
-                                    INNER JOIN FinanceCredit T1 ON CAST(T0.ReferenceNumber AS NVARCHAR(50)) = CAST(T1.DocNumber AS NVARCHAR(50))
-                                    LEFT JOIN Customer T2 ON T1.CustomerCode = T2.CustomerCode
-                                    LEFT JOIN Coach T3 ON T2.CoachId = T3.CoachId
-                                    LEFT JOIN Rep T4 ON T1.RepCode = T4.RepCode
-                                    WHERE TransactionDocumentSubType IN ('RU', 'SDE', 'BDE') AND T0.IsActive = 1 AND T1.MarkedAsDeleted = 0 AND T0.PartNumber = @partnumber
-
-                                    UNION ALL
-                                    -- CCV
-                                    SELECT T0.PartNumber, T0.ImportStampDateTime AS [TransDate], 'CCV' AS DocType, T0.ReferenceNumber AS ReferenceNumber, NULL AS CustomerCode, NULL AS Coach, NULL AS DriverCodeSalesRepCode, Qty1 AS TransQty
-                                    FROM StockTransaction T0
-                                    WHERE TransactionDocumentType = 'POS' AND TransactionDocumentSubType IN ('CCV') AND T0.IsActive = 1 AND T0.PartNumber = @partnumber
-                                )
-
-                                SELECT PartNumber as PartNumber, DocType as TransType, ReferenceNumber as DocRef, Sum(TransQty) as Qty1, 0 OHQty, TransDate as LastUpdated
-                                FROM AllTrans
-                                WHERE TransDate >= @fromdate
-                                GROUP BY PartNumber, DocType, ReferenceNumber, CustomerCode, Coach, DriverCodeSalesRepCode, TransDate
-                                ORDER BY PartNumber;", conObj);
-
-            // CommandTimeout is in seconds, which gives these per-part queries a long time to
-            // finish.
-            cmd.CommandTimeout = 2500;
-            // The query is filtered by Alias, not by Partnumber, so alias rows only count
-            // transactions posted under the alias code.
-            cmd.Parameters.Add(new SqlParameter("@partnumber", Alias));
-            cmd.Parameters.Add(new SqlParameter("@fromdate", FromDate));
-
-            SqlDataReader sqlReader;
-            cmd.Connection = conObj;
-            // The reader is not disposed explicitly. Closing the connection below ends it on the
-            // success path.
-            sqlReader = cmd.ExecuteReader();
-            while (sqlReader.Read())
-            {
-                // Columns are read by position: 1 is TransType, 2 is DocRef, 3 is Qty1, 4 is OHQty
-                // and 5 is LastUpdated. The date is parsed back from its string form with the
-                // current culture.
-                items.Add(new ItemAnalysis
-                {
-                    TransType = sqlReader[1].ToString(),
-                    DocRef = sqlReader[2].ToString(),
-                    Qty1 = Parse.ParseDouble(sqlReader[3].ToString()),
-                    OHQty = Parse.ParseDouble(sqlReader[4].ToString()),
-                    LastUpdated = DateTime.Parse(sqlReader[5].ToString()),
-                    ActualCost = ActualCost,
-                    SNQty = SNQty
-                });
-            }
-
-            conObj.Close();
-
-            return items;
-        }
-        
         /// <summary>
         /// Returns the largest grouped Qty1 among this part's transactions since the start of a
         /// window, or 0 if none is positive. Period is parsed as a number of days. The window
@@ -767,10 +581,8 @@ namespace MiraLin
 
             conObj.Open();
             SqlCommand cmd;
-            // Uses the same transaction union as GetItemAnalysis, but the invoice and
-            // credit-exchange joins compare reference numbers without casting them to NVARCHAR,
-            // and the KCN join uses CONCAT. Only the first four columns are selected, and only
-            // column 3 (Qty1) is read.
+            // The union covers receipts, invoices, KCN credits, adjustments, credit exchanges and
+            // CCV rows. Only the first four columns are selected, and only column 3 (Qty1) is read.
             cmd = new SqlCommand(@"
                 WITH AllTrans AS (
                     -- GRV

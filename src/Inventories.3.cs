@@ -73,7 +73,7 @@ namespace MiraLin
                         CreditNoteNo = d.T.CreditNoteNumber,
                         Customer = d.B.CustomerName,
                         InvoiceNo = d.B.InvoiceNumber,
-                        Qty = d.T.Quantity,
+                        Qty = (double)d.T.Quantity,
                         UnitPrice = d.T.Unit_Price,
                         Warehouse = d.B.Warehouse.Trim()
                     })

@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FeroxDataLib;
+using MelvinixDataLib;
 using Exception = System.Exception;
 
 namespace MiraLin

@@ -10,18 +10,8 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using MelvinixDataLib;
-using DevExpress.XtraGrid.Views.BandedGrid;
-using MiraLin.InvClasses.Adjustments;
-using DevExpress.XtraBars.Docking2010;
-using MiraLin.Classes.StockCounts;
-using DevExpress.XtraPrinting;
 using System.Collections.Generic;
-using DevExpress.XtraEditors.Repository;
-using DevExpress.Utils;
-using DevExpress.Spreadsheet;
 using static MiraLin.Inventories.StockCount.ListInventoryforCount;
-using DevExpress.XtraReports.UI;
-using DevExpress.XtraEditors;
 
 namespace MiraLin
 {

@@ -7,7 +7,6 @@
  * balance routine first and then query again, so they read the balances just written; supplier
  * statements from the final statement view get their running balance only in memory.
  */
-using DevExpress.XtraWaitForm;
 using MelvinixDataLib;
 using MelvinixDataLib.HistoryModel;
 using System;

@@ -1,0 +1,8 @@
+using MelvinixDataLib;
+
+namespace FeroxDataLib
+{
+    public class FeroxDataContext : MelvinixDataContext
+    {
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Stock count types. Inventories.8.cs imports ListInventoryforCount's members with using static;
+ * the library uses none of them yet.
+ */
+namespace MiraLin
+{
+    public partial class Inventories
+    {
+        public class StockCount
+        {
+            public class ListInventoryforCount
+            {
+            }
+        }
+    }
+}

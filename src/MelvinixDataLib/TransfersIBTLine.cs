@@ -1,0 +1,24 @@
+using System.Data.Linq;
+using System.Data.Linq.Mapping;
+
+namespace MelvinixDataLib
+{
+    [Table(Name = "dbo.TransfersIBTLines")]
+    public partial class TransfersIBTLine
+    {
+        [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int ID { get; set; }
+        [Column] public string AliasItemcode { get; set; }
+        [Column] public string IBTNumber { get; set; }
+        [Column] public string PartNumber { get; set; }
+        [Column] public double? ConsTransQty { get; set; }
+        [Column] public double? OHTransQty { get; set; }
+        [Column] public double? Total { get; set; }
+        [Column] public double? UnitCost { get; set; }
+        [Column] public string Warehouse { get; set; }
+        [Column] public string Description { get; set; }
+
+        private EntityRef<TransfersIBTHeader> _TransfersIBTHeader;
+        [Association(Storage = "_TransfersIBTHeader", ThisKey = "IBTNumber", OtherKey = "IBTNumber", IsForeignKey = true)]
+        public TransfersIBTHeader TransfersIBTHeader { get { return _TransfersIBTHeader.Entity; } set { _TransfersIBTHeader.Entity = value; } }
+    }
+}

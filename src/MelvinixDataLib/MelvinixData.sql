@@ -308,7 +308,8 @@ CREATE TABLE dbo.InventoryWarehouse (
   OnOrderQty float NULL,
   PartNumber nvarchar(50) NULL,
   WareHouse nvarchar(50) NULL,
-  Active bit NULL
+  Active bit NULL,
+  DateOHUpdated datetime NULL
 );
 CREATE TABLE dbo.InvoiceHeader (
   ClosedDate datetime NULL,
@@ -412,9 +413,9 @@ CREATE TABLE dbo.Payment (
 );
 CREATE TABLE dbo.QuoteLine (
   ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-  QuoteNumber nvarchar(50) NULL,
   PartNumber nvarchar(50) NULL,
-  WareHouse nvarchar(50) NULL
+  WareHouse nvarchar(50) NULL,
+  QuoteNumber nvarchar(50) NULL
 );
 CREATE TABLE dbo.StockTake (
   ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -600,21 +601,21 @@ CREATE TABLE dbo.InvoiceSerials (
 );
 CREATE TABLE dbo.JobCard (
   ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  WareHouse nvarchar(50) NULL,
   JobNumber nvarchar(50) NULL,
   CustomerNumber nvarchar(50) NULL,
   [DateTime] datetime NULL,
   JobCardType nvarchar(50) NULL,
   BillType nvarchar(50) NULL,
   JobCardStatus nvarchar(50) NULL,
-  Status nvarchar(50) NULL,
-  WareHouse nvarchar(50) NULL
+  Status nvarchar(50) NULL
 );
 CREATE TABLE dbo.QuoteHeader (
   ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+  WareHouse nvarchar(50) NULL,
   QuoteNumber nvarchar(50) NULL,
   CustomerNumber nvarchar(50) NULL,
-  QuoteDate datetime NULL,
-  WareHouse nvarchar(50) NULL
+  QuoteDate datetime NULL
 );
 CREATE TABLE dbo.SerialTransaction (
   ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,

@@ -36,11 +36,6 @@ namespace MiraLin.Tests
             using (var db = new MelvinixDataContext()) return db.Inventories.Single(x => x.PartNumber == part);
         }
 
-        static int WHID(string part, string wh)
-        {
-            using (var db = new MelvinixDataContext()) return db.InventoryWarehouses.First(x => x.PartNumber == part && x.WareHouse == wh).ID;
-        }
-
         [Fact]
         public void NotesAndWarehousesOfAnItem()
         {

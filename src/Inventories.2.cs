@@ -172,7 +172,7 @@ namespace MiraLin
                     // The span from the period start therefore covers the transaction's whole
                     // month.
                     DateTimeSpan dd = DateTimeSpan.CompareDates(GetTheLastDayOfMonth(_TransDate).AddDays(1), dtFirstFin);
-                    iPeriod = dd.Months;
+                    iPeriod = dd.Months + (dd.Years * 12);
                 }
                 else if (invmonths <= 12)
                 {

@@ -77,7 +77,7 @@ namespace MiraLin.Tests
             X("INSERT INTO WareHouse (WarehouseShortName) VALUES ('JHB'), ('CPT')");
             X("INSERT INTO Code (CodeType, Code1) VALUES ('InventoryGroup', 'TOOLS'), ('InventoryGroup', 'ARMS'), ('InventoryGroup', 'TOOLS'), " +
               "('InventoryType', 'SAW'), ('InventoryCategory', 'ACME'), ('Other', 'X')");
-            Assert.Equal(new[] { "JHB", "CPT" }, GetDivisions().Select(x => x.Divisions));
+            Assert.Equal(new[] { "CPT", "JHB" }, GetDivisions().Select(x => x.Divisions).OrderBy(d => d));
             Assert.Equal(new[] { "ARMS", "TOOLS" }, GetItemGroup().Select(x => x.Groups));
             Assert.Equal("SAW", GetItemType().Single().Types);
             Assert.Equal("ACME", GetItemBrand().Single().Brands);

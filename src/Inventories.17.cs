@@ -147,7 +147,7 @@ namespace MiraLin
                                 if (ConsQty < ia.Qty3)
                                 {
                                     conqt = ConsQty;
-                                    quanvar = ia.Qty2 - ConsQty;
+                                    quanvar = ia.Qty3 - ConsQty;
                                 }
                             }
                             if (ia.Qty2 > 0)

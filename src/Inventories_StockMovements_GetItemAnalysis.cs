@@ -155,7 +155,7 @@ namespace MiraLin
                         double totqtyIBT = 0;
                         // Example with qtyCons 10, Qty3 4, Qty2 3: physicalqty is 4 and totqtyIBT
                         // is 0 + 3, so consignment drops to 6 and on-hand drops by 3. When qtyCons
-                        // is below Qty3, totqtyIBT starts as Qty2 minus qtyCons before Qty2 is
+                        // is below Qty3, totqtyIBT starts as Qty3 minus qtyCons before Qty2 is
                         // added.
                         if (x.Consignment)
                         {
@@ -169,7 +169,7 @@ namespace MiraLin
                                 if (consQtyIBT < x.Qty3)
                                 {
                                     physicalqtyIBT = consQtyIBT;
-                                    totqtyIBT = x.Qty2 - consQtyIBT;
+                                    totqtyIBT = x.Qty3 - consQtyIBT;
                                 }
                             }
 
@@ -552,7 +552,7 @@ namespace MiraLin
                                     if (consQtyIBT < x.Qty3)
                                     {
                                         physicalqtyIBT = consQtyIBT;
-                                        totqtyIBT = x.Qty2 - consQtyIBT;
+                                        totqtyIBT = x.Qty3 - consQtyIBT;
                                     }
                                 }
 

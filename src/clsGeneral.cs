@@ -441,11 +441,8 @@ namespace MiraLin
             }
 
             /// <summary>
-            /// Returns the text "years/months/days" built from month and day numbers only. Years
-            /// drop by one when the end month comes before the birth month, and months then wrap
-            /// through 12, losing one more unless the end day is past the birth day. Days is
-            /// counted only when both month and day differ: birth on the 10th of month 3 and OnDate
-            /// on the 20th of month 5, thirty years later, gives Days = 31 − 10 = 21 and "30/2/21".
+            /// Returns the text "years/months/days" of whole years, months and days from DOB to
+            /// OnDate: the 10th of month 3 to the 20th of month 5, thirty years later, gives "30/2/10".
             /// </summary>
             public static string Age(DateTime DOB, DateTime OnDate)
             {
@@ -456,36 +453,22 @@ namespace MiraLin
 
                 double Age, Months, Days;
 
-                if (m2 >= m1)
-                { Age = y2 - y1; }
-                else
-                { Age = y2 - y1 - 1; }
-
-                if (m2 >= m1)
-                { Months = m2 - m1; }
-                else
+                Age = y2 - y1;
+                Months = m2 - m1;
+                Days = OnDate.Day - DOB.Day;
+                if (Days < 0)
                 {
-                    if (OnDate.Day > DOB.Day)
-                    { Months = 12 - m1 + m2 - 1; }
-                    else
-                    { Months = 12 - m1 + m2 - 2; }
+                    // When the end day is before the birth day, the days borrow from the month
+                    // before OnDate; AddMonths(−1) carries January back into December of the prior
+                    // year.
+                    DateTime previousMonth = OnDate.AddMonths(-1);
+                    Days += DateTime.DaysInMonth(previousMonth.Year, previousMonth.Month);
+                    Months--;
                 }
-
-                Days = 0;
-                if ((m2 != m1) && (OnDate.Day != DOB.Day))
+                if (Months < 0)
                 {
-                    if (OnDate.Day > DOB.Day)
-                    {
-                        Days = DateTime.DaysInMonth(OnDate.Year, OnDate.Month) - DOB.Day;
-                    }
-                    else
-                    {
-                        // When the end day is not past the birth day, the days borrow from the
-                        // month before OnDate; AddMonths(−1) carries January back into December of
-                        // the prior year.
-                        DateTime previousMonth = OnDate.AddMonths(-1);
-                        Days = DateTime.DaysInMonth(previousMonth.Year, previousMonth.Month) - DOB.Day + OnDate.Day;
-                    }
+                    Months += 12;
+                    Age--;
                 }
 
                 return Age.ToString() + "/" + Months.ToString() + "/" + Days.ToString();

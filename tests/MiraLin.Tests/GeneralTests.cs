@@ -18,8 +18,9 @@ namespace MiraLin.Tests
             Assert.Equal(D(2025, 12, 31), GetTheLastDayOfMonth(D(2025, 12, 31)));
 
             // Days past the birth day count from the month's end (31 - 10); else they borrow April's 30 days.
-            Assert.Equal("30/2/21", CBusinessDay.Age(D(1990, 3, 10), D(2020, 5, 20)));
-            Assert.Equal("30/2/25", CBusinessDay.Age(D(1990, 3, 10), D(2020, 5, 5)));
+            Assert.Equal("30/2/10", CBusinessDay.Age(D(1990, 3, 10), D(2020, 5, 20)));
+            Assert.Equal("30/1/25", CBusinessDay.Age(D(1990, 3, 10), D(2020, 5, 5)));
+            Assert.Equal("29/10/26", CBusinessDay.Age(D(1990, 3, 10), D(2020, 2, 5)));
             Assert.Equal("30/0/0", CBusinessDay.Age(D(1990, 3, 10), D(2020, 3, 10)));
 
             // 2024-01-01 is a Monday.

@@ -176,14 +176,14 @@ namespace MiraLin.Classes
                         var _Lines = new List<LegallyArmedLine>();
                         // The lines are loaded through the case's association while _Hdc is still
                         // open. Each line copies its AppType, Description, FAType and Total onto
-                        // _lah_Item, and then that object is added to the list.
+                        // _lah_Item, and a copy of that object is added to the list.
                         foreach (LegallyArmedLine B in X.LegallyArmedLines.ToList())
                         {
                             _lah_Item.AppType = B.AppType;
                             _lah_Item.Description = B.Description;
                             _lah_Item.FAType = B.FAType;
                             _lah_Item.Total = B.Total;
-                            _list.Add(_lah_Item);
+                            _list.Add(_lah_Item.Copy());
                         }
 
                     }
@@ -283,7 +283,7 @@ namespace MiraLin.Classes
                     Credit = JNL.Amount < 0 ? (double)JNL.Amount * -1 : 0,
                     Debit = JNL.Amount > 0 ? (double)JNL.Amount : 0,
                     IntCredit = JNL.IntAmount < 0 ? (double)JNL.IntAmount * -1 : 0,
-                    IntDebit = JNL.IntAmount > 0 ? (double)JNL.IntAmount * -1 : 0,
+                    IntDebit = JNL.IntAmount > 0 ? (double)JNL.IntAmount : 0,
                     JournalDate = (DateTime)JNL.JournalDate,
                     JournalDesc = JNL.JournalDesc,
                     Posted = (bool)JNL.Posted,
@@ -581,6 +581,7 @@ namespace MiraLin.Classes
             public string Description { get; set; }
             public string FAType { get; set; }
             public double Total { get; set; }
+            internal LegalyArmedHistory Copy() { return (LegalyArmedHistory)MemberwiseClone(); }
         }
         /// <summary>
         /// A small journal projection for balance runs. Balance is filled only by

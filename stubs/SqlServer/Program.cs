@@ -6,6 +6,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Npgsql;
+using Npgsql.Internal;
+using Npgsql.Internal.Postgres;
 
 namespace StandIn;
 
@@ -55,9 +57,9 @@ sealed class Catalog
 {
     static readonly ConcurrentDictionary<string, Catalog> all = new(StringComparer.OrdinalIgnoreCase);
     public readonly string Name, Db, ConnStr;
+    public readonly NpgsqlDataSource Source;
     public readonly ConcurrentDictionary<string, string> Names = new();
-    // A computed smallint value (PostgreSQL keeps no domain on it) goes back as tinyint when the schema declares no smallint column.
-    public bool Tiny;
+    public uint TinyOid;
     readonly ConcurrentDictionary<(uint, int), string> cols = new();
     string stamp;
 
@@ -66,6 +68,9 @@ sealed class Catalog
         Name = name;
         Db = (Program.Prefix + name).ToLowerInvariant();
         ConnStr = $"Host={Program.Host};Username={Program.User};Database={Db};Timezone={TimeZoneInfo.Local.Id};Include Error Detail=true;Command Timeout=0";
+        var b = new NpgsqlDataSourceBuilder(ConnStr);
+        b.AddTypeInfoResolverFactory(new TinyResolver());
+        Source = b.Build();
     }
 
     public static Catalog Open(string name)
@@ -135,12 +140,12 @@ sealed class Catalog
                 cols.Clear();
             }
         }
-        Tiny = sqls.Any(s => s.Contains(" ms_tinyint")) && !sqls.Any(s => s.Contains(" smallint"));
         Names.Clear();
         foreach (var kv in names) Names[kv.Key] = kv.Value;
         using (var d = new NpgsqlConnection(ConnStr))
         {
             d.Open();
+            using (var t = new NpgsqlCommand("SELECT 'tinyint'::regtype::oid", d)) TinyOid = (uint)t.ExecuteScalar();
             using var q = new NpgsqlCommand("SELECT relname FROM pg_class WHERE relnamespace = 'public'::regnamespace AND relkind IN ('r', 'v') " +
                 "UNION SELECT attname FROM pg_attribute JOIN pg_class c ON c.oid = attrelid WHERE relnamespace = 'public'::regnamespace AND relkind IN ('r', 'v') AND attnum > 0", d);
             using var r = q.ExecuteReader();
@@ -155,7 +160,7 @@ sealed class Catalog
         cmd.ExecuteNonQuery();
     }
 
-    // The declared type (a domain such as ms_tinyint or ms_money, or a base type) of a table or view column.
+    // The declared type (a domain such as ms_money, or a base type) of a table or view column.
     public string ColType(NpgsqlConnection c, uint table, int att)
     {
         if (cols.TryGetValue((table, att), out var t)) return t;
@@ -168,14 +173,67 @@ sealed class Catalog
         return cols.GetValueOrDefault((table, att));
     }
 
+    // Lets Npgsql read and write the tinyint type below (int2's binary format).
+    sealed class TinyResolver : PgTypeInfoResolverFactory, IPgTypeInfoResolver
+    {
+        public override IPgTypeInfoResolver CreateResolver() => this;
+        public override IPgTypeInfoResolver CreateArrayResolver() => null;
+        public PgTypeInfo GetTypeInfo(Type type, DataTypeName? name, PgSerializerOptions options) =>
+            name?.UnqualifiedName == "tinyint" && (type == null || type == typeof(short) || type == typeof(object))
+                ? new PgTypeInfo(options, type == typeof(object) ? new Int2<object>() : new Int2<short>(), new PgTypeId(name.Value)) : null;
+    }
+
+    sealed class Int2<T> : PgBufferedConverter<T>
+    {
+        public override bool CanConvert(DataFormat format, out BufferRequirements r)
+        {
+            r = BufferRequirements.CreateFixedSize(2);
+            return format == DataFormat.Binary;
+        }
+        protected override T ReadCore(PgReader reader) => (T)(object)reader.ReadInt16();
+        protected override void WriteCore(PgWriter writer, T value) => writer.WriteInt16(Convert.ToInt16(value));
+    }
+
     // Types, operators and functions that give PostgreSQL SQL Server's behaviour (search_path puts public before pg_catalog).
+    // tinyint is a base type of its own (int2's internals) so that computed values keep it; domains such as ms_money don't survive computation.
     const string Prelude = """
         CREATE COLLATION ci (provider = icu, locale = 'und-u-ks-level2', deterministic = false);
-        CREATE DOMAIN ms_tinyint AS smallint CHECK (VALUE BETWEEN 0 AND 255);
+        CREATE TYPE tinyint;
+        CREATE FUNCTION tinyint_in(cstring) RETURNS tinyint LANGUAGE internal IMMUTABLE STRICT AS 'int2in';
+        CREATE FUNCTION tinyint_out(tinyint) RETURNS cstring LANGUAGE internal IMMUTABLE STRICT AS 'int2out';
+        CREATE FUNCTION tinyint_recv(internal) RETURNS tinyint LANGUAGE internal IMMUTABLE STRICT AS 'int2recv';
+        CREATE FUNCTION tinyint_send(tinyint) RETURNS bytea LANGUAGE internal IMMUTABLE STRICT AS 'int2send';
+        CREATE TYPE tinyint (INPUT = tinyint_in, OUTPUT = tinyint_out, RECEIVE = tinyint_recv, SEND = tinyint_send, LIKE = smallint, CATEGORY = 'N');
+        CREATE CAST (tinyint AS smallint) WITHOUT FUNCTION AS IMPLICIT;
+        CREATE CAST (smallint AS tinyint) WITHOUT FUNCTION AS ASSIGNMENT;
+        CREATE FUNCTION tinyint(integer) RETURNS tinyint LANGUAGE internal IMMUTABLE STRICT AS 'i4toi2';
+        CREATE CAST (integer AS tinyint) WITH FUNCTION tinyint(integer) AS ASSIGNMENT;
+        CREATE FUNCTION ms_int(tinyint) RETURNS integer LANGUAGE internal IMMUTABLE STRICT AS 'i2toi4';
+        CREATE CAST (tinyint AS integer) WITH FUNCTION ms_int(tinyint) AS ASSIGNMENT;
+        CREATE FUNCTION ms_tinymax(tinyint, tinyint) RETURNS tinyint LANGUAGE internal IMMUTABLE STRICT AS 'int2larger';
+        CREATE FUNCTION ms_tinymin(tinyint, tinyint) RETURNS tinyint LANGUAGE internal IMMUTABLE STRICT AS 'int2smaller';
+        CREATE AGGREGATE max(tinyint) (SFUNC = ms_tinymax, STYPE = tinyint);
+        DO $$ DECLARE t text; BEGIN FOREACH t IN ARRAY ARRAY['bigint', 'numeric', 'double precision', 'real'] LOOP
+          EXECUTE format('CREATE FUNCTION %I(tinyint) RETURNS %s LANGUAGE sql IMMUTABLE STRICT AS %L', 'ms_' || t, t, 'SELECT $1::smallint::' || t);
+          EXECUTE format('CREATE CAST (tinyint AS %s) WITH FUNCTION %I(tinyint) AS ASSIGNMENT', t, 'ms_' || t);
+        END LOOP; END $$;
+        CREATE AGGREGATE min(tinyint) (SFUNC = ms_tinymin, STYPE = tinyint);
         CREATE DOMAIN ms_money AS numeric(19,4);
         CREATE DOMAIN ms_smallmoney AS numeric(10,4);
         CREATE DOMAIN ms_datetime2 AS timestamp;
         UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'integer'::regtype AND casttarget = 'boolean'::regtype;
+        -- CONVERT(int, 2.7) is 2 in SQL Server: casts from float and decimal to integers truncate.
+        DO $$ DECLARE s text; t text[]; f text; BEGIN
+          FOREACH s IN ARRAY ARRAY['double precision', 'real', 'numeric'] LOOP
+            FOREACH t SLICE 1 IN ARRAY ARRAY[['smallint', 'int2'], ['integer', 'int4'], ['bigint', 'int8'], ['tinyint', 'int2']] LOOP
+              f := format('ms_trunc_%s_%s', left(s, 4), t[1]);
+              EXECUTE format('CREATE FUNCTION %I(%s) RETURNS %s LANGUAGE sql IMMUTABLE STRICT AS %L', f, s, t[1], format('SELECT pg_catalog.%s(trunc($1))::%s', t[2], t[1]));
+              IF t[1] = 'tinyint' THEN EXECUTE format('CREATE CAST (%s AS tinyint) WITH FUNCTION %I(%s) AS ASSIGNMENT', s, f, s);
+              ELSE UPDATE pg_cast SET castfunc = format('%I(%s)', f, s)::regprocedure WHERE castsource = s::regtype AND casttarget = t[1]::regtype;
+              END IF;
+            END LOOP;
+          END LOOP;
+        END $$;
         CREATE FUNCTION ms_bi(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ($2 <> 0)';
         CREATE FUNCTION ms_ib(integer, boolean) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT ($1 <> 0) = $2';
         CREATE FUNCTION ms_nbi(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 <> ($2 <> 0)';
@@ -208,18 +266,25 @@ sealed class Catalog
         CREATE FUNCTION datalength(text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT 2 * length($1)';
         CREATE FUNCTION datalength(bytea) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT length($1)';
         CREATE FUNCTION isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
+        CREATE FUNCTION ms_coalesce(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
+        CREATE FUNCTION ms_coalesce(boolean, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1::integer, $2)';
+        CREATE FUNCTION ms_coalesce(tinyint, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1::integer, $2)';
+        CREATE FUNCTION ms_coalesce(integer, tinyint) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2::integer)';
+        CREATE FUNCTION ms_coalesce(integer, boolean) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2::integer)';
+        CREATE FUNCTION isnull(tinyint, integer) RETURNS tinyint LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2::tinyint)';
         CREATE FUNCTION isnull(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2 <> 0)';
         CREATE FUNCTION charindex(text, text, integer = 1) RETURNS integer LANGUAGE sql IMMUTABLE AS
           $$SELECT coalesce(nullif(strpos(lower(substr($2, greatest($3, 1))) COLLATE "C", lower($1) COLLATE "C"), 0) + greatest($3, 1) - 1, 0)$$;
         CREATE FUNCTION replace(text, text, text) RETURNS text LANGUAGE sql IMMUTABLE STRICT AS
           $$SELECT CASE WHEN $2 = '' THEN $1 ELSE regexp_replace($1 COLLATE "und-x-icu", regexp_replace($2 COLLATE "und-x-icu", '([^[:alnum:]_ ])', '\\\1', 'g'),
-            pg_catalog.replace($3, '\', '\\'), 'gi') END$$;
+            pg_catalog.replace($3 COLLATE "und-x-icu", '\', '\\'), 'gi') END$$;
         CREATE FUNCTION space(integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$SELECT repeat(' ', $1)$$;
         CREATE FUNCTION square(double precision) RETURNS double precision LANGUAGE sql IMMUTABLE AS 'SELECT $1 * $1';
         CREATE FUNCTION stuff(text, integer, integer, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT overlay($1 placing $4 from $2 for $3)';
         CREATE FUNCTION isnumeric(text) RETURNS integer LANGUAGE sql IMMUTABLE AS
-          $$SELECT CASE WHEN $1 ~ '^\s*[-+]?([0-9]+\.?[0-9]*|\.[0-9]+)([eE][-+]?[0-9]+)?\s*$' THEN 1 ELSE 0 END$$;
+          $$SELECT CASE WHEN $1 COLLATE "C" ~ '^\s*[-+]?([0-9]+\.?[0-9]*|\.[0-9]+)([eE][-+]?[0-9]+)?\s*$' THEN 1 ELSE 0 END$$;
         CREATE FUNCTION round(double precision, integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS 'SELECT round($1::numeric, $2)::double precision';
+        CREATE FUNCTION round(double precision, integer, integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS 'SELECT round($1::numeric, $2, $3)::double precision';
         CREATE FUNCTION round(numeric, integer, integer) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN $3 = 0 THEN round($1, $2) ELSE trunc($1, $2) END';
         CREATE FUNCTION year(timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$SELECT date_part('year', $1)::integer$$;
         CREATE FUNCTION month(timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$SELECT date_part('month', $1)::integer$$;

@@ -43,7 +43,9 @@ sealed class Session
     readonly byte[] tranDesc = new byte[8];
     int packet = 4096, tranCount, rowcount;
     long lastDone;
-    bool rpc, nocount;
+    bool rpc, nocount, acked;
+    volatile bool attn;
+    volatile NpgsqlBatch running;
     NpgsqlConnection pg;
     Catalog cat;
     Dictionary<string, Var> vars = new();
@@ -58,12 +60,33 @@ sealed class Session
 
     public void Run()
     {
+        // A reader thread queues the requests, so that an attention (cancel) can stop the statement running in PostgreSQL.
+        var queue = new System.Collections.Concurrent.BlockingCollection<(byte, byte, byte[])>();
+        new Thread(() =>
+        {
+            try
+            {
+                while (Read(out byte t, out byte st) is { } m)
+                {
+                    if (t == 6)
+                    {
+                        attn = true;
+                        try { running?.Cancel(); } catch (Exception) { }
+                    }
+                    queue.Add((t, st, m));
+                }
+            }
+            catch (Exception) { }
+            queue.Add((0, 0, null));
+        }) { IsBackground = true }.Start();
         try
         {
-            for (var m = Read(out byte type, out byte status); m != null; m = Read(out type, out status))
+            foreach (var (type, status, m) in queue.GetConsumingEnumerable())
             {
+                if (m == null) break;
                 o.SetLength(0);
                 lastDone = -1;
+                if (type == 6 && acked) { acked = false; continue; }
                 if (pg != null && (pg.FullState & ConnectionState.Broken) != 0) { pg.Dispose(); pg = Connect(); tranCount = 0; }
                 if ((status & 0x18) != 0 && tranCount > 0 && (status & 0x10) == 0) Rollback();
                 if ((status & 0x18) != 0) nocount = false;
@@ -74,8 +97,15 @@ sealed class Session
                     case 0x01: Batch(m); break;
                     case 0x03: Rpc(m); break;
                     case 0x0E: Tm(m); break;
-                    case 0x06: Done(0xFD, 0x20, 0, 0); break;
+                    case 0x06: break;
                     default: throw new Exception("TDS message type " + type + " is not supported.");
+                }
+                if (attn)
+                {
+                    attn = false;
+                    acked = type != 6;
+                    o.SetLength(0);
+                    Done(0xFD, 0x20, 0, 0);
                 }
                 Send();
             }
@@ -89,12 +119,7 @@ sealed class Session
         }
     }
 
-    NpgsqlConnection Connect()
-    {
-        var c = new NpgsqlConnection(cat.ConnStr);
-        c.Open();
-        return c;
-    }
+    NpgsqlConnection Connect() => cat.Source.OpenConnection();
 
     // ---- packets ----
     byte[] Read(out byte type, out byte status)
@@ -350,7 +375,7 @@ sealed class Session
         {
             var pe = e as PostgresException;
             string msg = pe == null ? e.Message : pe.MessageText + (pe.Detail != null ? " " + pe.Detail : "");
-            Program.Log($"error: {msg}\n  T-SQL: {sql}\n  PostgreSQL: {lastSql}");
+            Program.Log($"error: {msg}\n  T-SQL: {sql}\n  PostgreSQL: {lastSql}" + (pe == null && Program.Trace ? "\n" + e : ""));
             Error(Number(e), msg);
             End(true);
         }
@@ -458,7 +483,7 @@ sealed class Session
         }
         else if (r.Cols != null)
         {
-            Rows(r);
+            Rows(r, tr.Spelling);
             rowcount = r.Rows.Count;
             Done(tok, nocount ? 1 : 0x11, 0xC1, rowcount);
         }
@@ -496,19 +521,36 @@ sealed class Session
         return names;
     }
 
+    // SQL Server converts a string parameter where a number or date is wanted: when PostgreSQL refuses text there,
+    // the statement (which then changed nothing) runs again with its string parameters untyped, for PostgreSQL to infer.
     Res Query(string sql, List<string> names, bool savepoint)
+    {
+        try { return Query(sql, names, savepoint, false); }
+        catch (PostgresException e) when (e.SqlState is "42883" or "42804" && names.Any(n => Param(n).DataTypeName == "text"))
+        {
+            return Query(sql, names, savepoint, true);
+        }
+    }
+
+    Res Query(string sql, List<string> names, bool savepoint, bool untyped)
     {
         lastSql = sql;
         if (Program.Trace) Program.Log("PostgreSQL: " + sql + string.Concat(names.Select((n, i) => $"\n  ${i + 1} {n} = {Param(n).Value} ({Param(n).DataTypeName})")));
         using var b = new NpgsqlBatch(pg) { Timeout = 0 };
         if (savepoint) b.BatchCommands.Add(new NpgsqlBatchCommand("SAVEPOINT ms_sp"));
         var c = new NpgsqlBatchCommand(sql);
-        foreach (var n in names) c.Parameters.Add(Param(n));
+        foreach (var n in names)
+        {
+            var p = Param(n);
+            if (untyped && p.DataTypeName == "text") p = new NpgsqlParameter { Value = p.Value, NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown };
+            c.Parameters.Add(p);
+        }
         b.BatchCommands.Add(c);
         if (savepoint) b.BatchCommands.Add(new NpgsqlBatchCommand("RELEASE SAVEPOINT ms_sp"));
         var res = new Res();
         try
         {
+            running = b;
             using var r = b.ExecuteReader();
             do
             {
@@ -518,17 +560,20 @@ sealed class Session
                 while (r.Read())
                 {
                     var v = new object[r.FieldCount];
-                    for (int i = 0; i < v.Length; i++) v[i] = r.IsDBNull(i) ? null : r.GetValue(i);
+                    for (int i = 0; i < v.Length; i++)
+                        v[i] = r.IsDBNull(i) ? null : r.GetValue(i);
                     res.Rows.Add(v);
                 }
             } while (r.NextResult());
         }
         catch (PostgresException) when (savepoint)
         {
+            running = null;
             Pg("ROLLBACK TO SAVEPOINT ms_sp; RELEASE SAVEPOINT ms_sp");
             lastSql = sql;
             throw;
         }
+        finally { running = null; }
         res.Affected = c.RecordsAffected;
         return res;
     }
@@ -546,9 +591,11 @@ sealed class Session
     }
 
     // ---- results ----
-    void Rows(Res r)
+    void Rows(Res r, Dictionary<string, string> spelling)
     {
         var cols = r.Cols.Select((c, i) => Describe(c, r.Rows, i)).ToArray();
+        for (int i = 0; i < cols.Length; i++)
+            cols[i].Name = spelling.GetValueOrDefault(cols[i].Name, r.Cols[i].TableOID == 0 ? "" : cols[i].Name);
         B(0x81);
         U16(cols.Length);
         foreach (var c in cols)
@@ -577,11 +624,12 @@ sealed class Session
     Col Describe(NpgsqlDbColumn c, List<object[]> rows, int i)
     {
         string dom = c.TableOID != 0 && c.ColumnAttributeNumber > 0 ? cat.ColType(pg, c.TableOID, c.ColumnAttributeNumber.Value) : null;
-        var d = new Col { Name = c.ColumnName == "?column?" ? "" : c.ColumnName, Ty = 0x26 };
+        var d = new Col { Name = c.ColumnName, Ty = 0x26 };
         switch (c.TypeOID)
         {
             case 16: d.Ty = 0x68; d.Len = 1; break;
-            case 21: d.Len = (byte)(dom == "ms_tinyint" || dom == null && cat.Tiny ? 1 : 2); break;
+            case 21: d.Len = 2; break;
+            case var o when o == cat.TinyOid: d.Len = 1; break;
             case 23 or 26: d.Len = 4; break;
             case 20: d.Len = 8; break;
             case 700: d.Ty = 0x6D; d.Len = 4; break;
@@ -783,7 +831,7 @@ sealed class Session
         switch (t)
         {
             case 0x26:
-                string ty = len switch { 1 or 2 => "smallint", 4 => "integer", _ => "bigint" };
+                string ty = len switch { 1 => "tinyint", 2 => "smallint", 4 => "integer", _ => "bigint" };
                 return new Var { Ty = ty, V = m == null ? null : len switch { 1 => (short)m[p], 2 => BitConverter.ToInt16(m, p), 4 => BitConverter.ToInt32(m, p), _ => (object)BitConverter.ToInt64(m, p) } };
             case 0x68: return new Var { Ty = "boolean", V = m == null ? null : m[p] != 0 };
             case 0x6D: return new Var { Ty = len == 4 ? "real" : "double precision", V = m == null ? null : len == 4 ? BitConverter.ToSingle(m, p) : BitConverter.ToDouble(m, p) };

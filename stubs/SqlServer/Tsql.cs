@@ -242,7 +242,6 @@ static class Tsql
             if (w == "SELECT" && (prev is "UNION" or "ALL" or "EXCEPT" or "INTERSECT" or "AS" || (kind == "INSERT" && !values))) continue;
             if (w == "SET" && kind == "UPDATE" && !set) { set = true; continue; }
             if (kind is "CREATE" or "ALTER" && (prev is "ON" or "DELETE" or "UPDATE" || WU(ts, i + 1) is "COLUMN" or "CONSTRAINT")) continue;
-            if (kind == "SETOPT") continue;
             break;
         }
         return ts.GetRange(start, i - start);
@@ -270,7 +269,7 @@ static class Tsql
         switch (name.ToLowerInvariant())
         {
             case "bit": return "boolean";
-            case "tinyint": return "ms_tinyint";
+            case "tinyint": return "tinyint";
             case "smallint": return "smallint";
             case "int": case "integer": return "integer";
             case "bigint": return "bigint";
@@ -317,12 +316,15 @@ sealed class Tr
     readonly IDictionary<string, string> names;
     readonly Dictionary<string, string> local = new(StringComparer.OrdinalIgnoreCase);
     public readonly List<string> Vars = new();
+    // Identifiers as the statement spells them: SQL Server names result columns that way.
+    public readonly Dictionary<string, string> Spelling = new(StringComparer.OrdinalIgnoreCase);
     bool ddl;
 
     public Tr(IDictionary<string, string> names) => this.names = names;
 
     public string Name(string s)
     {
+        Spelling.TryAdd(s, s);
         if (!names.TryGetValue(s.ToLowerInvariant(), out var c) && !local.TryGetValue(s, out c)) local[s] = c = s;
         return "\"" + c.Replace("\"", "\"\"") + "\"";
     }
@@ -336,6 +338,7 @@ sealed class Tr
             case "@@spid": return "pg_backend_pid()";
             case "@@version": return "'Microsoft SQL Server 2012 (stand-in on PostgreSQL)'";
             case "@@error": return "0";
+            case "@@datefirst": return "7";
         }
         int k = Vars.IndexOf(l);
         if (k < 0) { Vars.Add(l); k = Vars.Count - 1; }
@@ -509,6 +512,9 @@ sealed class Tr
                 case "WITH" when nx?.G != null && IsHint(nx.G):
                     i++;
                     continue;
+                case "WITH" when nx?.T?.K is K.Word or K.Id && nx.U is not ("TIES" or "CHECK" or "NOCHECK"):
+                    o.Add("WITH RECURSIVE");
+                    continue;
                 case "CURRENT_TIMESTAMP":
                     o.Add("getdate()");
                     continue;
@@ -535,10 +541,10 @@ sealed class Tr
     string Part(List<N> p)
     {
         string s = p[0].T?.S ?? throw new Exception("Date part expected.");
-        return Lit(Parts_(s));
+        return Lit(PartName(s));
     }
 
-    static string Parts_(string s) => s.ToLowerInvariant() switch
+    static string PartName(string s) => s.ToLowerInvariant() switch
     {
         "yy" or "yyyy" => "year", "qq" or "q" => "quarter", "mm" or "m" => "month", "dy" or "y" => "dayofyear",
         "dd" or "d" => "day", "wk" or "ww" => "week", "dw" or "w" => "weekday", "hh" => "hour", "mi" or "n" => "minute",
@@ -572,13 +578,15 @@ sealed class Tr
                 if (i + 2 < a.Count && a[i + 1].U == "OVER" && a[i + 2].G != null) { f += " OVER (" + Seq(a[i + 2].G) + ")"; i += 2; }
                 return u == "COUNT" ? "CAST(" + f + " AS integer)" : f;
             }
+            case "COALESCE":
+                return p.Count == 1 ? A(0) : p.SkipLast(1).Reverse().Aggregate(A(p.Count - 1), (r, x) => "ms_coalesce(" + Seq(x) + ", " + r + ")");
             case "IIF":
                 return "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)";
         }
-        return (Rename_(u) ?? raw.ToLowerInvariant()) + "(" + Seq(g) + ")";
+        return (Renamed(u) ?? raw.ToLowerInvariant()) + "(" + Seq(g) + ")";
     }
 
-    static string Rename_(string u) => u switch
+    static string Renamed(string u) => u switch
     {
         "NEWID" => "gen_random_uuid", "LOG" => "ln", "LOG10" => "log", "REPLICATE" => "repeat", "SYSDATETIME" => "getdate",
         "ATN2" => "atan2", "CHAR" or "NCHAR" => "chr", "UNICODE" => "ascii", "RAND" => "random", _ => null,

@@ -209,6 +209,8 @@ sealed class Catalog
         CREATE FUNCTION datalength(bytea) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT length($1)';
         CREATE FUNCTION isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
         CREATE FUNCTION isnull(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2 <> 0)';
+        CREATE FUNCTION ms_coalesce(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
+        CREATE FUNCTION ms_coalesce(boolean, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1::integer, $2)';
         CREATE FUNCTION charindex(text, text, integer = 1) RETURNS integer LANGUAGE sql IMMUTABLE AS
           $$SELECT coalesce(nullif(strpos(lower(substr($2, greatest($3, 1))) COLLATE "C", lower($1) COLLATE "C"), 0) + greatest($3, 1) - 1, 0)$$;
         CREATE FUNCTION replace(text, text, text) RETURNS text LANGUAGE sql IMMUTABLE STRICT AS

@@ -572,6 +572,9 @@ sealed class Tr
                 if (i + 2 < a.Count && a[i + 1].U == "OVER" && a[i + 2].G != null) { f += " OVER (" + Seq(a[i + 2].G) + ")"; i += 2; }
                 return u == "COUNT" ? "CAST(" + f + " AS integer)" : f;
             }
+            // Typed by precedence as SQL Server does: a bit column with an int value gives int.
+            case "COALESCE" when p.Count == 2 && p[1].Count == 1 && p[1][0].T?.K == K.Var:
+                return "ms_coalesce(" + A(0) + ", " + A(1) + ")";
             case "IIF":
                 return "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)";
         }

@@ -139,7 +139,7 @@ namespace MiraLin.Tests
 
         // G1 (S1, not a branch) receives P1 10 for 100.00 and P2 3 for 100.00; G2 (S2, a branch) P1 5 for 60.00.
         // After them: invoices of P1 7 (8 less 1 credited) in January and 2 in February, of P2 3 in January;
-        // an IBT of P1 2+1 and a CCV of P1 1 from S1 in January.
+        // an IBT of P1 2+1 and a CCV of P1 1 from S1 in January; nothing from the open invoice or unprocessed IBT.
         static void SeedGrvs()
         {
             var p1 = Item("P1", 4); p1.Serialised = true;
@@ -148,12 +148,14 @@ namespace MiraLin.Tests
             Add(p1, Item("P2"),
                 new Supplier { SupplierNumber = "S1", IsBranch = false, AllowIncrementalPayments = true },
                 new Supplier { SupplierNumber = "S2", IsBranch = true },
-                Grv("G1", "S1", D(1, 10), D(1, 8)), Grv("G2", "S2", D(2, 10), D(1, 31)),
+                Grv("G1", "S1", D(1, 10), D(1, 8)), Grv("G2", "S2", D(2, 10), D(1, 5)),
                 Line("G1", "P1", 10, 100), Line("G1", "P2", 3, 100, "T2"), Line("G2", "P1", 5, 60),
                 new OrderLine { OrderNumber = "POG1", PartNumber = "P1", AliasItemcode = "NA", OnHandQty = 2 },
                 Inv("I1", D(1, 20)), credited, InvLine("I1", "P2", 3), Inv("I2", D(2, 15)), InvLine("I2", "P1", 2),
                 Inv("I3", D(3, 1), false), InvLine("I3", "P1", 50),
                 new TransfersIBTHeader { IBTNumber = "T1", IBTDate = D(1, 25), Processed = true, TransactionClosed = true }, ibt,
+                new TransfersIBTHeader { IBTNumber = "T2", IBTDate = D(3, 1), TransactionClosed = true },
+                new TransfersIBTLine { IBTNumber = "T2", PartNumber = "P1", AliasItemcode = "NA", OHTransQty = 50 },
                 new CCVHeader { CCVNumber = "C1", CCVDate = D(1, 30), Processed = true, SupplierNumber = "S1" },
                 new CCVLine { CCVNumber = "C1", PartNumber = "P1", AliasItemcode = "NA", Quantity = 1, UnitPrice = 10 });
         }
@@ -194,8 +196,9 @@ namespace MiraLin.Tests
             SeedGrvs();
             Func<GRVFilterOptions, bool, string, bool, string> f = (op, all, s, byInv) => string.Join(" ",
                 GetGRVFilterData(D(1, 1), D(1, 31), true, all, s, false, op, byInv).Select(x => x.GRVNumber));
+            // In January G1 was delivered; both were invoiced, G2 on the 5th before G1 on the 8th.
             Assert.Equal("G1", f(GRVFilterOptions.All, true, null, false));
-            Assert.Equal("G1 G2", f(GRVFilterOptions.All, true, null, true));
+            Assert.Equal("G2 G1", f(GRVFilterOptions.All, true, null, true));
             Assert.Equal("G1", f(GRVFilterOptions.NonBranches, true, null, true));
             Assert.Equal("G2", f(GRVFilterOptions.Branches, true, null, true));
             Assert.Equal("G2", f(GRVFilterOptions.All, false, "S2", true));

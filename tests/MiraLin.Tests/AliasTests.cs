@@ -19,21 +19,15 @@ namespace MiraLin.Tests
         {
             Db.Clear(Tables);
             melvinix.PubClass.PUserName = "tester";
-            Exec("INSERT INTO Inventory (PartNumber, Description, LotSize, WebActive, OnHandQty, ConsOHQty, InventoryGroup, LastReceivedCost, UnitPrice) VALUES ({0}, {1}, 1, 0, {2}, {3}, 'CLOTH', 8, 16)", "ITM1", "Shirt", 6.0, 1.0);
-            Exec("INSERT INTO Inventory (PartNumber, Description, LotSize, WebActive, OnHandQty, ConsOHQty, InventoryGroup, LastReceivedCost, UnitPrice) VALUES ({0}, {1}, 1, 0, {2}, {3}, 'HATS', 4, 9)", "ITM2", "Hat", 2.0, 0.0);
-            Exec("INSERT INTO InventoryWarehouse (PartNumber, WareHouse, OnHandQty, ConsOHQty) VALUES ('ITM1', 'WH1', 6, 1), ('ITM2', 'WH1', 2, 0)");
-            Exec("INSERT INTO InventoryAlias (Alias, Itemcode, AliasBarcode, Colour, Size, OnHandQty, ConsOnHandQty, AltCost, AltSelling) VALUES " +
+            Db.Exec("INSERT INTO Inventory (PartNumber, Description, LotSize, WebActive, OnHandQty, ConsOHQty, InventoryGroup, LastReceivedCost, UnitPrice) VALUES ({0}, {1}, 1, 0, {2}, {3}, 'CLOTH', 8, 16)", "ITM1", "Shirt", 6.0, 1.0);
+            Db.Exec("INSERT INTO Inventory (PartNumber, Description, LotSize, WebActive, OnHandQty, ConsOHQty, InventoryGroup, LastReceivedCost, UnitPrice) VALUES ({0}, {1}, 1, 0, {2}, {3}, 'HATS', 4, 9)", "ITM2", "Hat", 2.0, 0.0);
+            Db.Exec("INSERT INTO InventoryWarehouse (PartNumber, WareHouse, OnHandQty, ConsOHQty) VALUES ('ITM1', 'WH1', 6, 1), ('ITM2', 'WH1', 2, 0)");
+            Db.Exec("INSERT INTO InventoryAlias (Alias, Itemcode, AliasBarcode, Colour, Size, OnHandQty, ConsOnHandQty, AltCost, AltSelling) VALUES " +
                 "('ITM1-R', 'ITM1', 'BR', 'RED', 'M', 5, 1, 10, 20), ('ITM1-B', 'ITM1', 'BB', 'BLUE', 'L', 3, 0, 11, 22), ('ITM2-X', 'ITM2', 'BX', 'GREEN', 'S', 2, 0, 4, 9)");
-            Exec("INSERT INTO InventoryAliasWarehouse (Alias, WareHouse, OnHandQty, ConsOnHandQty) VALUES ('ITM1-R', 'WH1', 5, 1), ('ITM1-B', 'WH1', 1, 0), ('ITM1-B', 'WH2', 2, 0)");
+            Db.Exec("INSERT INTO InventoryAliasWarehouse (Alias, WareHouse, OnHandQty, ConsOnHandQty) VALUES ('ITM1-R', 'WH1', 5, 1), ('ITM1-B', 'WH1', 1, 0), ('ITM1-B', 'WH2', 2, 0)");
         }
 
         public void Dispose() => Db.Clear(Tables);
-
-        static void Exec(string sql, params object[] args)
-        {
-            using (var db = new MelvinixDataContext())
-                db.ExecuteCommand(sql, args);
-        }
 
         static T Read<T>(Func<MelvinixDataContext, T> query)
         {
@@ -78,8 +72,8 @@ namespace MiraLin.Tests
             Assert.Equal(new[] { "WH1:1:3", "WH2:2:3" }, GetAliasItemWareHouses("ITM1-B").Select(x => x.AliasWareHouse + ":" + x.AliasWareHouseOH + ":" + x.AllAliasWareHouseOH));
 
             // ITM1-R received 4 own, then 1 consigned: its analysis ends on 4 + 1.
-            Exec("INSERT INTO GRVHeader (GRVNumber, DeliveryDate, IsConsignment) VALUES ('G1', {0}, 0), ('G2', {1}, 1)", DateTime.Now.AddDays(-2), DateTime.Now.AddDays(-1));
-            Exec("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Qty, Warehouse) VALUES ('G1', 'ITM1', 'ITM1-R', 4, 'WH1'), ('G2', 'ITM1', 'ITM1-R', 1, 'WH1')");
+            Db.Exec("INSERT INTO GRVHeader (GRVNumber, DeliveryDate, IsConsignment) VALUES ('G1', {0}, 0), ('G2', {1}, 1)", DateTime.Now.AddDays(-2), DateTime.Now.AddDays(-1));
+            Db.Exec("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Qty, Warehouse) VALUES ('G1', 'ITM1', 'ITM1-R', 4, 'WH1'), ('G2', 'ITM1', 'ITM1-R', 1, 'WH1')");
             Assert.Equal(new[] { "ITM1-B:BLUE:3:0:3:0", "ITM1-R:RED:5:5:6:2" },
                 GetAliasAnalysisList("ITM1").Select(x => $"{x.Alias}:{x.Colour}:{x.OnHand}:{x.AnalisedQty}:{x.WHTotalQty}:{x.IA.Count}"));
 
@@ -92,7 +86,7 @@ namespace MiraLin.Tests
             Assert.Equal("ITM1", GetAliasItemList("*", "*", "*", "*").Single().PartNumber);
             Assert.Empty(GetAliasItemListNoWareHouse("*", "*", "*", "*"));
             // An item without an on-hand figure throws inside the list, which then comes back empty.
-            Exec("UPDATE Inventory SET LotSize = 1, OnHandQty = NULL WHERE PartNumber = 'ITM2'");
+            Db.Exec("UPDATE Inventory SET LotSize = 1, OnHandQty = NULL WHERE PartNumber = 'ITM2'");
             Assert.Empty(GetAliasItemListNoWareHouse("*", "*", "*", "*"));
         }
 
@@ -170,7 +164,7 @@ namespace MiraLin.Tests
             Assert.Equal("Update,ITM1-R,FromGRV,,25,GRV,tester", Audit());
             Assert.Equal("9/9", Read(db => db.Inventories.Where(x => x.PartNumber == "ITM1").Select(x => x.LastReceivedCost + "/" + x.StandardCost).Single()));
 
-            Exec("INSERT INTO OrderLine (OrderNumber, PartNumber, AliasItemcode, OnHandQty) VALUES ('PO1', 'ITM1', 'ITM1-R', 4), ('PO1', 'ITM1', 'ITM1-B', 7), ('PO2', 'ITM1', 'ITM1-R', 1)");
+            Db.Exec("INSERT INTO OrderLine (OrderNumber, PartNumber, AliasItemcode, OnHandQty) VALUES ('PO1', 'ITM1', 'ITM1-R', 4), ('PO1', 'ITM1', 'ITM1-B', 7), ('PO2', 'ITM1', 'ITM1-R', 1)");
             Assert.Equal(4, GetGRVPOLineOnHand("PO1", "ITM1", "ITM1-R"));
             Assert.Equal(0, GetGRVPOLineOnHand("PO1", "ITM2", "ITM1-R"));
         }
@@ -191,7 +185,7 @@ namespace MiraLin.Tests
                 "Change_Stock,ITM1-R,ITM1-R,,WH3,Change Alias Warehouse,tester", "Change_Warehouse,ITM1-R,ITM1-R,WH1,WH3,Inv Alias Warehouse,tester" }, audit.Take(3));
             Assert.Equal(7, audit.Count);
 
-            Exec("DELETE FROM AuditTrail");
+            Db.Exec("DELETE FROM AuditTrail");
             ChangeAliasWH("ITM1-B", " WH2", "WH4");
             Assert.Equal("WH1:0/0 WH2:5/1 WH4:3/0", ItemWh("ITM1"));
             RemoveAliasesWarehouse("ITM1-B", "WH4");
@@ -214,12 +208,12 @@ namespace MiraLin.Tests
             ChangeAliasWH("NOPE", "WH1", "WH2");
             Assert.Equal("WH1:6/1", ItemWh("ITM1"));
             Assert.Equal("ChangeAliasWarehouse,NOPE,NOPE,WH1,WH2,Change Alias Warehouse,tester", Audit());
-            Exec("DELETE FROM AuditTrail");
+            Db.Exec("DELETE FROM AuditTrail");
 
-            Exec("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Warehouse) VALUES ('G1', 'ITM1', 'ITM1-B', 'WH1'), ('G1', 'ITM1', 'ITM1-R', 'WH1'), ('G2', 'ITM1', 'ITM1-B', 'WH2')");
-            Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, AliasItemcode, Warehouse) VALUES ('I1', 'ITM1', 'ITM1-B', 'WH1')");
-            Exec("INSERT INTO CCVLine (AliasItemcode, WareHouse) VALUES ('ITM1-B', 'WH1')");
-            Exec("INSERT INTO InventoryTransaction (PartNumber, Warehouse, Quantity) VALUES ('ITM1-B', 'WH1', 1), ('ITM1', 'WH1', 1)");
+            Db.Exec("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Warehouse) VALUES ('G1', 'ITM1', 'ITM1-B', 'WH1'), ('G1', 'ITM1', 'ITM1-R', 'WH1'), ('G2', 'ITM1', 'ITM1-B', 'WH2')");
+            Db.Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, AliasItemcode, Warehouse) VALUES ('I1', 'ITM1', 'ITM1-B', 'WH1')");
+            Db.Exec("INSERT INTO CCVLine (AliasItemcode, WareHouse) VALUES ('ITM1-B', 'WH1')");
+            Db.Exec("INSERT INTO InventoryTransaction (PartNumber, Warehouse, Quantity) VALUES ('ITM1-B', 'WH1', 1), ('ITM1', 'WH1', 1)");
             ChangeAliasWHAllTransactions("ITM1-B", "WH1 ", "WH5");
             Assert.Equal("G1 ITM1-B WH5,G1 ITM1-R WH1,G2 ITM1-B WH2", string.Join(",", Read(db => db.GRVLines.OrderBy(x => x.GLineID).Select(x => x.GRVNumber + " " + x.AliasItemcode + " " + x.Warehouse).ToList())));
             Assert.Equal("WH5", Read(db => db.InvoiceLines.Single().Warehouse));

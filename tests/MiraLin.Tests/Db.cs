@@ -14,5 +14,12 @@ namespace MiraLin.Tests
                 foreach (var table in tables)
                     db.ExecuteCommand("DELETE FROM [" + table + "]");
         }
+
+        /// <summary>Runs one command, its {0} placeholders taking args as parameters.</summary>
+        public static void Exec(string sql, params object[] args)
+        {
+            using (var db = new MelvinixDataContext())
+                db.ExecuteCommand(sql, args);
+        }
     }
 }

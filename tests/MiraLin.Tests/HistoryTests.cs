@@ -15,11 +15,6 @@ namespace MiraLin.Tests
         public HistoryTests() { Db.Clear(Tables); }
         public void Dispose() { Db.Clear(Tables); }
 
-        static void Exec(string sql, params object[] args)
-        {
-            using (var db = new MelvinixDataContext()) db.ExecuteCommand(sql, args);
-        }
-
         static DateTime D(int day) => new DateTime(2026, 1, day);
 
         static int[] Days(System.Collections.Generic.IEnumerable<DateTime?> dates) => dates.Select(x => x.Value.Day).ToArray();
@@ -30,12 +25,12 @@ namespace MiraLin.Tests
             // Two documents of C1 (day 3 with one line, day 7 with two) and one of C2.
             foreach (var t in new[] { "QuoteHeader (QuoteNumber, CustomerNumber, QuoteDate", "InvoiceHeader (InvoiceNumber, CustomerNumber, ClosedDate",
                 "CreditNoteHeader (CreditNoteNumber, CustomerNumber, CreditNoteDate", "InventoryBackOrder (BONumber, CustomerNumber, BODate" })
-                Exec("INSERT INTO " + t + ") VALUES ('A', 'C1', {0}), ('B', 'C1', {1}), ('C', 'C2', {1})", D(3), D(7));
+                Db.Exec("INSERT INTO " + t + ") VALUES ('A', 'C1', {0}), ('B', 'C1', {1}), ('C', 'C2', {1})", D(3), D(7));
             foreach (var t in new[] { "QuoteLine (QuoteNumber", "InvoiceLine (InvoiceNumber", "CreditNoteLine (CreditNoteNumber", "InventoryBackOrderLine (BONumber" })
-                Exec("INSERT INTO " + t + ") VALUES ('A'), ('B'), ('B'), ('C')");
+                Db.Exec("INSERT INTO " + t + ") VALUES ('A'), ('B'), ('B'), ('C')");
             foreach (var t in new[] { "TransfersIBTHeader (CustomerNumber, IBTDate", "CustomerCommunication (CustomerNumber, CommDate", "TrainingCourse (CustomerNumber, TCDate" })
-                Exec("INSERT INTO " + t + ") VALUES ('C1', {0}), ('C1', {1}), ('C2', {1})", D(3), D(7));
-            Exec("INSERT INTO Tasks (CustSupNum, [DateTime]) VALUES ('CUST/C1', {0}), ('CUST/C1', {1}), ('C1', {1})", D(3), D(7));
+                Db.Exec("INSERT INTO " + t + ") VALUES ('C1', {0}), ('C1', {1}), ('C2', {1})", D(3), D(7));
+            Db.Exec("INSERT INTO Tasks (CustSupNum, [DateTime]) VALUES ('CUST/C1', {0}), ('CUST/C1', {1}), ('C1', {1})", D(3), D(7));
 
             var lines = new[] { 7, 7, 3 };
             var heads = new[] { 7, 3 };
@@ -57,8 +52,8 @@ namespace MiraLin.Tests
         public void LegallyArmedCases()
         {
             const string cols = "INSERT INTO LegalyArmed (CaseNumber, CustomerNumber, Status, DateOpened, TargetDate, StatusDate, DateClosed, Closed) VALUES ";
-            Exec(cols + "('9', 'C1', 'Closed', {0}, {1}, {1}, {1}, 1), ('10', 'C1', 'Open', {0}, {1}, {0}, {1}, 0), ('11', 'C2', 'Open', {0}, {1}, {0}, {1}, 0)", D(2), D(20));
-            Exec("INSERT INTO LegallyArmedLine (CaseNumber, AppType, Description, FAType, Total) VALUES ('9', 'Licence', 'Rifle', 'R', 150.5), ('9', 'Renewal', 'Pistol', 'P', 80), ('11', 'Licence', 'Shotgun', 'S', 60)");
+            Db.Exec(cols + "('9', 'C1', 'Closed', {0}, {1}, {1}, {1}, 1), ('10', 'C1', 'Open', {0}, {1}, {0}, {1}, 0), ('11', 'C2', 'Open', {0}, {1}, {0}, {1}, 0)", D(2), D(20));
+            Db.Exec("INSERT INTO LegallyArmedLine (CaseNumber, AppType, Description, FAType, Total) VALUES ('9', 'Licence', 'Rifle', 'R', 150.5), ('9', 'Renewal', 'Pistol', 'P', 80), ('11', 'Licence', 'Shotgun', 'S', 60)");
 
             Assert.True(History.IsLALinesAvailable("9"));
             Assert.False(History.IsLALinesAvailable("10"));
@@ -75,12 +70,12 @@ namespace MiraLin.Tests
             Assert.Empty(History.GetCustLAHistList("ZZ"));
 
             // A case without a closing date cannot be listed.
-            Exec("UPDATE LegalyArmed SET DateClosed = NULL WHERE CaseNumber = '11'");
+            Db.Exec("UPDATE LegalyArmed SET DateClosed = NULL WHERE CaseNumber = '11'");
             Assert.Throws<InvalidOperationException>(() => History.GetCustLAHistList("C2"));
         }
 
         static void Journal(string table, string client, int day, double amount, double intAmount = 0) =>
-            Exec("INSERT INTO " + table + " (Client, JournalDate, Amount, " + (table == "Journal" ? "IntAmount, " : "") + "Posted, Reference, Balance) VALUES ({0}, {1}, {2}, " + (table == "Journal" ? "{3}, " : "") + "1, {4}, 0)",
+            Db.Exec("INSERT INTO " + table + " (Client, JournalDate, Amount, " + (table == "Journal" ? "IntAmount, " : "") + "Posted, Reference, Balance) VALUES ({0}, {1}, {2}, " + (table == "Journal" ? "{3}, " : "") + "1, {4}, 0)",
                 client, D(day), amount, intAmount, "R" + day);
 
         [Fact]
@@ -113,7 +108,7 @@ namespace MiraLin.Tests
             // balance (day 12, 174.87) and leaves older rows alone.
             History.CalcCustBalances("C1", false);
             Journal("Journal", "C1", 15, 5.13);
-            Exec("UPDATE Journal SET Balance = 1 WHERE JournalDate = {0}", D(5));
+            Db.Exec("UPDATE Journal SET Balance = 1 WHERE JournalDate = {0}", D(5));
             History.CalcCustBalancesLast("C1", false);
             using (var db = new MelvinixDataContext())
             {
@@ -143,7 +138,7 @@ namespace MiraLin.Tests
         [Fact]
         public void PaymentAndJournalLookup()
         {
-            Exec("INSERT INTO Payment (Receipt_Number) VALUES ('R1'), ('R2')");
+            Db.Exec("INSERT INTO Payment (Receipt_Number) VALUES ('R1'), ('R2')");
             Journal("Journal", "C1", 3, 12.5);
             Journal("Journal", "C1", 4, 7);
             using (var db = new MelvinixDataContext())
@@ -161,12 +156,12 @@ namespace MiraLin.Tests
         [Fact]
         public void JobCardHistory()
         {
-            Exec("INSERT INTO JobCard (JobNumber, CustomerNumber, [DateTime], JobCardType, BillType, Status) VALUES " +
+            Db.Exec("INSERT INTO JobCard (JobNumber, CustomerNumber, [DateTime], JobCardType, BillType, Status) VALUES " +
                 "('J1', 'C1', {0}, 'Firearm Repair', 'Cash', 'Open'), ('J2', 'C1', {1}, 'General Repair  ', 'Account', 'Done'), " +
                 "('J3', 'C1', {2}, 'Firearm Repair', 'Cash', 'Open'), ('J4', 'C1', {3}, 'Service', 'Cash', 'Open'), ('J5', 'C2', {3}, 'Service', 'Cash', 'Open')",
                 D(4), D(10), D(6), D(1));
-            Exec("INSERT INTO JobCardFirearm (JobNumber, SerialNumber, Model, ProductType) VALUES ('J1', 'SN1', 'M70', 'Rifle')");
-            Exec("INSERT INTO JobCardGeneralRepair (JobNumber, ItemDescription) VALUES ('J2', 'Scope')");
+            Db.Exec("INSERT INTO JobCardFirearm (JobNumber, SerialNumber, Model, ProductType) VALUES ('J1', 'SN1', 'M70', 'Rifle')");
+            Db.Exec("INSERT INTO JobCardGeneralRepair (JobNumber, ItemDescription) VALUES ('J2', 'Scope')");
 
             var rows = History.GetJobCardHistList("C1");
             Assert.Equal(new[] { "J2", "J3", "J1", "J4" }, rows.Select(x => x.JobNumber));
@@ -181,7 +176,7 @@ namespace MiraLin.Tests
         [Fact]
         public void SupplierLedgerAndStatement()
         {
-            Exec("INSERT INTO SupplierJournal (Supplier, InvDate, Amount, JournalType, Posted, Reference) VALUES " +
+            Db.Exec("INSERT INTO SupplierJournal (Supplier, InvDate, Amount, JournalType, Posted, Reference) VALUES " +
                 "('S1', {1}, -30, 'PAY', 1, 'P1'), ('S1', {0}, 100, 'INV', 1, 'I1'), ('S1', {2}, 45.555, 'INV', 0, 'I2'), ('S2', {0}, 10, 'INV', 1, 'I3')", D(2), D(5), D(9));
 
             // Each row moves the balance by minus its amount (45.555 counts as 45.56).

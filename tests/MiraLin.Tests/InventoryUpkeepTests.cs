@@ -14,13 +14,8 @@ namespace MiraLin.Tests
         public InventoryUpkeepTests() { Db.Clear(Tables); }
         public void Dispose() { Db.Clear(Tables); }
 
-        static void Exec(string sql, params object[] args)
-        {
-            using (var db = new MelvinixDataContext()) db.ExecuteCommand(sql, args);
-        }
-
         static void Item(string part, string group, double oh, double cons = 0) =>
-            Exec("INSERT INTO Inventory (PartNumber, Description, InventoryGroup, OnHandQty, ConsOHQty) VALUES ({0}, {0}, {1}, {2}, {3})", part, group, oh, cons);
+            Db.Exec("INSERT INTO Inventory (PartNumber, Description, InventoryGroup, OnHandQty, ConsOHQty) VALUES ({0}, {0}, {1}, {2}, {3})", part, group, oh, cons);
 
         static void WH(string part, string wh, double? oh, double? oo = 0)
         {
@@ -93,10 +88,10 @@ namespace MiraLin.Tests
         public void OnOrderQtyCountsOnlyWhatOpenOrdersStillOwe()
         {
             Item("C1", "TOOLS", 0); Item("C2", "TOOLS", 0);
-            Exec("INSERT INTO OrderHeader (OrderNumber, Cancelled, Closed) VALUES ('PO1', 0, 0), ('PO2', 1, 0), ('PO3', 0, 1)");
+            Db.Exec("INSERT INTO OrderHeader (OrderNumber, Cancelled, Closed) VALUES ('PO1', 0, 0), ('PO2', 1, 0), ('PO3', 0, 1)");
             // Open PO1: 10 - 4 and 5 - 5 (done) and 3 - 0; PO2 cancelled, PO3 closed count nothing.
-            Exec("INSERT INTO OrderLine (OrderNumber, PartNumber, Quantity, GRVQty) VALUES ('PO1', 'C1', 10, 4), ('PO1', 'C1', 5, 5), ('PO1', 'C1', 3, 0), ('PO2', 'C1', 8, 0), ('PO3', 'C1', 9, 1), ('PO2', 'C2', 6, 0)");
-            Exec("UPDATE Inventory SET OnOrderQty = 50");
+            Db.Exec("INSERT INTO OrderLine (OrderNumber, PartNumber, Quantity, GRVQty) VALUES ('PO1', 'C1', 10, 4), ('PO1', 'C1', 5, 5), ('PO1', 'C1', 3, 0), ('PO2', 'C1', 8, 0), ('PO3', 'C1', 9, 1), ('PO2', 'C2', 6, 0)");
+            Db.Exec("UPDATE Inventory SET OnOrderQty = 50");
 
             Assert.Equal(9, Inventories.UpdateOnOrderQty("C1"));
             Assert.Equal(9, Inv("C1").OnOrderQty);
@@ -159,12 +154,12 @@ namespace MiraLin.Tests
             Assert.Throws<NullReferenceException>(() => Inventories.IsInvVarCostAndDateEnabled());
             Assert.False(Inventories.IsInvVarCostEnabled());
 
-            Exec("INSERT INTO InventoryParameter (InternalCostVariance, IgnoreICVMessage, ICVFinalDate) VALUES (1, 1, {0})", DateTime.Now.AddDays(30));
+            Db.Exec("INSERT INTO InventoryParameter (InternalCostVariance, IgnoreICVMessage, ICVFinalDate) VALUES (1, 1, {0})", DateTime.Now.AddDays(30));
             Assert.True(Inventories.IsInvVarCostEnabled());
             Assert.True(Inventories.IsInvVarCostWarningDisabled());
             Assert.True(Inventories.IsInvVarCostAndDateEnabled());
 
-            Exec("UPDATE InventoryParameter SET ICVFinalDate = {0}", DateTime.Now.AddDays(-1));
+            Db.Exec("UPDATE InventoryParameter SET ICVFinalDate = {0}", DateTime.Now.AddDays(-1));
             Assert.True(Inventories.IsInvVarCostEnabled());
             Assert.False(Inventories.IsInvVarCostAndDateEnabled());
         }
@@ -184,9 +179,9 @@ namespace MiraLin.Tests
                 Assert.Equal(new[] { 13m, 5m }, db.InventoryVarCosts.Where(x => x.PartNumber == "P1").OrderBy(x => x.ActualCost).Select(x => x.Quantity));
 
             // Oldest first: the 3.0 batch is dated before the 2.0 one, then a 4.0 batch comes last.
-            Exec("UPDATE InventoryVarCost SET DateReceived = {0} WHERE ActualCost = 3", new DateTime(2026, 1, 5));
-            Exec("UPDATE InventoryVarCost SET DateReceived = {0} WHERE ActualCost = 2", new DateTime(2026, 2, 5));
-            Exec("INSERT INTO InventoryVarCost (PartNumber, ActualCost, Quantity, DateReceived) VALUES ('P1', 4, 2, {0})", new DateTime(2026, 3, 5));
+            Db.Exec("UPDATE InventoryVarCost SET DateReceived = {0} WHERE ActualCost = 3", new DateTime(2026, 1, 5));
+            Db.Exec("UPDATE InventoryVarCost SET DateReceived = {0} WHERE ActualCost = 2", new DateTime(2026, 2, 5));
+            Db.Exec("INSERT INTO InventoryVarCost (PartNumber, ActualCost, Quantity, DateReceived) VALUES ('P1', 4, 2, {0})", new DateTime(2026, 3, 5));
 
             // 5 x 3.0 + 7 x 2.0 = 29, leaving 6 at 2.0 and 2 at 4.0.
             Assert.Equal(new[] { 29.0, 0 }, Inventories.GetInvVarCostCost("P1", 12));

@@ -14,15 +14,10 @@ namespace MiraLin.Tests
         public LookupTests() { Db.Clear(Tables); }
         public void Dispose() { Db.Clear(Tables); }
 
-        static void Exec(string sql, params object[] args)
-        {
-            using (var db = new MelvinixDataContext()) db.ExecuteCommand(sql, args);
-        }
-
         [Fact]
         public void CustomerListsByFlagsAlertAndBranch()
         {
-            Exec("INSERT INTO Customer (CustomerNumber, CustomerName, Initial, IsActive, IsWholesale, IsInternational, Alert, BranchCode, EmailAddress) VALUES " +
+            Db.Exec("INSERT INTO Customer (CustomerNumber, CustomerName, Initial, IsActive, IsWholesale, IsInternational, Alert, BranchCode, EmailAddress) VALUES " +
                 "('C1', 'Smith ', 'j', 1, 0, 0, 1, 'B1', 'p@x.com'), ('C2', 'adams', ' k', 1, 0, 0, 0, 'B2', NULL), ('C3', 'Brown', 'a', 1, 1, 0, 1, 'B1', NULL), ('C4', 'Cole', 'b', 0, 0, 0, 1, 'B1', NULL)");
 
             // AlertOnly plays no part in the older list.
@@ -42,10 +37,10 @@ namespace MiraLin.Tests
 
         static void Invoices()
         {
-            Exec("INSERT INTO InvoiceHeader (InvoiceNumber, CustomerNumber, ClosedDate, Inclusive, Salesman) VALUES " +
+            Db.Exec("INSERT INTO InvoiceHeader (InvoiceNumber, CustomerNumber, ClosedDate, Inclusive, Salesman) VALUES " +
                 "('I1', 'C1', {0}, 100, 'ANN'), ('I2', 'C1', {1}, 250.5, 'BOB'), ('I3', 'C2', {2}, 40, 'ANN')",
                 new DateTime(2026, 2, 3), new DateTime(2026, 1, 20), new DateTime(2026, 2, 9));
-            Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, Description, UnitPrice, CostPrice) VALUES " +
+            Db.Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, Description, UnitPrice, CostPrice) VALUES " +
                 "('I1', 'P1', 'Bolt', 10, 6), ('I2', 'P2', 'Nut', 2.5, 1), ('I2', 'P3', 'Washer', 0.5, 0.2), ('I2', 'P2', 'Nut', 2.5, 1), " +
                 "('I3', 'P2', 'Nut', 3, 1.1), ('I3', 'P4', 'Spring', 7, 4), ('I3', 'P3', 'Washer', 0.6, 0.3)");
         }
@@ -85,9 +80,9 @@ namespace MiraLin.Tests
         [Fact]
         public void BranchesOfTheUser()
         {
-            Exec("INSERT INTO WareHouse (WarehouseShortName, AccountNumber, Alert) VALUES ('MAIN', 'B1', 0), ('DEPOT', 'B1', 0), ('SHOP', 'B2', 1), ('FAR', 'B3', 0)");
-            Exec("INSERT INTO UserWarehouse ([User], WarehouseShortName) VALUES ('ann', 'main'), ('ann', 'Shop'), ('ANN', 'depot'), ('bob', 'FAR')");
-            Exec("INSERT INTO Users (Username, DefaultWarehouse) VALUES ('Ann', 'shop'), ('bob', 'nowhere')");
+            Db.Exec("INSERT INTO WareHouse (WarehouseShortName, AccountNumber, Alert) VALUES ('MAIN', 'B1', 0), ('DEPOT', 'B1', 0), ('SHOP', 'B2', 1), ('FAR', 'B3', 0)");
+            Db.Exec("INSERT INTO UserWarehouse ([User], WarehouseShortName) VALUES ('ann', 'main'), ('ann', 'Shop'), ('ANN', 'depot'), ('bob', 'FAR')");
+            Db.Exec("INSERT INTO Users (Username, DefaultWarehouse) VALUES ('Ann', 'shop'), ('bob', 'nowhere')");
             melvinix.PubClass.PUserName = "ANN";
 
             Assert.Equal(new[] { "B1", "B2" }, LookupLists.GetBranchList().Select(x => x.BranchCode));
@@ -109,28 +104,28 @@ namespace MiraLin.Tests
         [Fact]
         public void EMailAddresses()
         {
-            Exec("INSERT INTO Customer (CustomerNumber, EmailAddress) VALUES ('C1', 'p@x.com'), ('C2', NULL)");
-            Exec("INSERT INTO CustomerEmailAddress (CustomerNumber, Designation, EmailAddres) VALUES ('C1', 'Work', 'w@x.com'), ('C1', 'Accounts', 'a@x.com'), ('C2', 'Home', 'h@x.com')");
+            Db.Exec("INSERT INTO Customer (CustomerNumber, EmailAddress) VALUES ('C1', 'p@x.com'), ('C2', NULL)");
+            Db.Exec("INSERT INTO CustomerEmailAddress (CustomerNumber, Designation, EmailAddres) VALUES ('C1', 'Work', 'w@x.com'), ('C1', 'Accounts', 'a@x.com'), ('C2', 'Home', 'h@x.com')");
             var cust = LookupLists.GetCustEMails("C1");
             Assert.Equal(new[] { "Accounts", "Work", "Profile" }, cust.Select(x => x.Designation));
             Assert.Equal(new[] { "a@x.com", "w@x.com", "p@x.com" }, cust.Select(x => x.eMail));
             Assert.Equal(new[] { "h@x.com" }, LookupLists.GetCustEMails("C2").Select(x => x.eMail));
             Assert.Empty(LookupLists.GetCustEMails("ZZ"));
 
-            Exec("INSERT INTO UsersNew (EMail) VALUES (' d@x.com '), ('')");
+            Db.Exec("INSERT INTO UsersNew (EMail) VALUES (' d@x.com '), ('')");
             int id, blank;
             using (var db = new MelvinixDataContext())
             {
                 var ids = db.ExecuteQuery<int>("SELECT UserID FROM UsersNew ORDER BY UserID").ToList();
                 id = ids[0]; blank = ids[1];
             }
-            Exec("INSERT INTO UserEmail (UserID, UserEmail) VALUES ({0}, 'b@x.com'), ({0}, 'D@X.com'), ({0}, 'no address'), ({0}, 'a@x.com'), ({1}, 'c@x.com'), ({1}, '@x.com')", id, blank);
+            Db.Exec("INSERT INTO UserEmail (UserID, UserEmail) VALUES ({0}, 'b@x.com'), ({0}, 'D@X.com'), ({0}, 'no address'), ({0}, 'a@x.com'), ({1}, 'c@x.com'), ({1}, '@x.com')", id, blank);
             // The default address comes first, trimmed; bad and repeated addresses are skipped.
             Assert.Equal(new[] { "d@x.com", "a@x.com", "b@x.com" }, LookupLists.GetUserEMails(id).Select(x => x.UserEmail1));
             Assert.Equal(new[] { "c@x.com" }, LookupLists.GetUserEMails(blank).Select(x => x.UserEmail1));
             Assert.Empty(LookupLists.GetUserEMails(-1));
 
-            Exec("INSERT INTO Supplier (SupplierNumber, EmailAddress) VALUES ('S1', 's@x.com'), ('S2', NULL)");
+            Db.Exec("INSERT INTO Supplier (SupplierNumber, EmailAddress) VALUES ('S1', 's@x.com'), ('S2', NULL)");
             Assert.Equal(new[] { "s@x.com" }, LookupLists.GetSuppEMails("S1").Select(x => x.eMail));
             Assert.Empty(LookupLists.GetSuppEMails("S2"));
             Assert.Empty(LookupLists.GetSuppEMails("ZZ"));

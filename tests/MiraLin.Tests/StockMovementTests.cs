@@ -13,36 +13,32 @@ namespace MiraLin.Tests
         public StockMovementTests() => Db.Clear(Tables);
         public void Dispose() => Db.Clear(Tables);
 
-        static void Sql(string cmd, params object[] args)
-        {
-            using (var db = new MelvinixDataContext()) db.ExecuteCommand(cmd, args);
-        }
         static DateTime D(double day) => new DateTime(2024, 1, 1).AddDays(day - 1);
 
         static void Grv(string no, double day, bool cons, string part, double qty, string alias = "NA", string wh = "W1 ")
         {
-            Sql("INSERT INTO GRVHeader (GRVNumber, DeliveryDate, SupplierNumber, IsConsignment) VALUES ({0}, {1}, 'S1', {2})", no, D(day), cons);
-            Sql("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Description, Qty, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4})", no, part, alias, qty, wh);
+            Db.Exec("INSERT INTO GRVHeader (GRVNumber, DeliveryDate, SupplierNumber, IsConsignment) VALUES ({0}, {1}, 'S1', {2})", no, D(day), cons);
+            Db.Exec("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Description, Qty, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4})", no, part, alias, qty, wh);
         }
         static void Ccv(string no, double day, bool cons, string part, double qty, bool closed = true, bool printed = false, string alias = "NA", string wh = "W1 ")
         {
-            Sql("INSERT INTO CCVHeader (CCVNumber, CCVDate, SupplierNumber, IsConsignment, TransactionClosed, DISPNotePrinted) VALUES ({0}, {1}, 'S1', {2}, {3}, {4})", no, D(day), cons, closed, printed);
-            Sql("INSERT INTO CCVLine (CCVNumber, PartNumber, AliasItemcode, Description, Quantity, WareHouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4})", no, part, alias, qty, wh);
+            Db.Exec("INSERT INTO CCVHeader (CCVNumber, CCVDate, SupplierNumber, IsConsignment, TransactionClosed, DISPNotePrinted) VALUES ({0}, {1}, 'S1', {2}, {3}, {4})", no, D(day), cons, closed, printed);
+            Db.Exec("INSERT INTO CCVLine (CCVNumber, PartNumber, AliasItemcode, Description, Quantity, WareHouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4})", no, part, alias, qty, wh);
         }
         static void Inv(string no, double day, string part, double qty, double invQty, double consQty, bool cancelled = false, string alias = "NA", string wh = "W1 ")
         {
-            Sql("INSERT INTO InvoiceHeader (InvoiceNumber, ClosedDate, CustomerNumber, TransactionClosed, Cancelled) VALUES ({0}, {1}, 'C1', 1, {2})", no, D(day), cancelled);
-            Sql("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, AliasItemcode, Description, Quantity, InvQty, ConsQty, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4}, {5}, {6})", no, part, alias, qty, invQty, consQty, wh);
+            Db.Exec("INSERT INTO InvoiceHeader (InvoiceNumber, ClosedDate, CustomerNumber, TransactionClosed, Cancelled) VALUES ({0}, {1}, 'C1', 1, {2})", no, D(day), cancelled);
+            Db.Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, AliasItemcode, Description, Quantity, InvQty, ConsQty, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4}, {5}, {6})", no, part, alias, qty, invQty, consQty, wh);
         }
         static void Cred(string no, double day, string part, double qty, string alias = "NA", string wh = "W1 ")
         {
-            Sql("INSERT INTO CreditNoteHeader (CreditNoteNumber, CreditNoteDate, CustomerNumber) VALUES ({0}, {1}, 'C1')", no, D(day));
-            Sql("INSERT INTO CreditNoteLine (CreditNoteNumber, PartNumber, AliasItemcode, Description, Quantity, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4})", no, part, alias, qty, wh);
+            Db.Exec("INSERT INTO CreditNoteHeader (CreditNoteNumber, CreditNoteDate, CustomerNumber) VALUES ({0}, {1}, 'C1')", no, D(day));
+            Db.Exec("INSERT INTO CreditNoteLine (CreditNoteNumber, PartNumber, AliasItemcode, Description, Quantity, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4})", no, part, alias, qty, wh);
         }
         static void Ibt(string no, double day, string part, double oh, double cons, bool processed = true, string alias = "NA", string wh = "W1 ")
         {
-            Sql("INSERT INTO TransfersIBTHeader (IBTNumber, IBTDate, CustomerNumber, Processed, TransactionCancelled, TransactionClosed) VALUES ({0}, {1}, 'C1', {2}, 0, 1)", no, D(day), processed);
-            Sql("INSERT INTO TransfersIBTLines (IBTNumber, PartNumber, AliasItemcode, Description, OHTransQty, ConsTransQty, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4}, {5})", no, part, alias, oh, cons, wh);
+            Db.Exec("INSERT INTO TransfersIBTHeader (IBTNumber, IBTDate, CustomerNumber, Processed, TransactionCancelled, TransactionClosed) VALUES ({0}, {1}, 'C1', {2}, 0, 1)", no, D(day), processed);
+            Db.Exec("INSERT INTO TransfersIBTLines (IBTNumber, PartNumber, AliasItemcode, Description, OHTransQty, ConsTransQty, Warehouse) VALUES ({0}, {1}, {2}, 'd', {3}, {4}, {5})", no, part, alias, oh, cons, wh);
         }
         static void Adj(string part, string date, string type, string reason, double qty, double? after = null, string tx = "T1", string wh = "W1 ")
         {

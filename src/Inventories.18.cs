@@ -34,6 +34,11 @@ namespace MiraLin
 
             using (var DC = new MelvinixDataContext())
             {
+                // The aliases are read with the items, so that no thread of the loop below queries
+                // the shared context.
+                var LoadAliases = new System.Data.Linq.DataLoadOptions();
+                LoadAliases.LoadWith<MelvinixDataLib.Inventory>(I => I.InventoryAlias);
+                DC.LoadOptions = LoadAliases;
                 // Build inventory query
                 var invQuery = PredicateBuilder.True<MelvinixDataLib.Inventory>();
                 // Division restricts warehouse rows, while Group, Type and Brand restrict the

@@ -404,6 +404,7 @@ namespace MiraLin
                         Alias = item.Alias,
                         AliasBarcode = item.AliasBarcode,
                         Colour = item.Colour,
+                        Size = item.Size,
                         ConsOHQty = item.ConsOnHandQty,
                         OnHandQty = item.OnHandQty
                     })

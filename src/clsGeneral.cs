@@ -453,23 +453,15 @@ namespace MiraLin
 
                 double Age, Months, Days;
 
-                Age = y2 - y1;
-                Months = m2 - m1;
-                Days = OnDate.Day - DOB.Day;
-                if (Days < 0)
-                {
-                    // When the end day is before the birth day, the days borrow from the month
-                    // before OnDate; AddMonths(−1) carries January back into December of the prior
-                    // year.
-                    DateTime previousMonth = OnDate.AddMonths(-1);
-                    Days += DateTime.DaysInMonth(previousMonth.Year, previousMonth.Month);
-                    Months--;
-                }
-                if (Months < 0)
-                {
-                    Months += 12;
-                    Age--;
-                }
+                // Whole months are those that DOB can be moved on by without passing OnDate;
+                // AddMonths clamps a 31st to a shorter month's last day, as CompareDates does.
+                int wholeMonths = (y2 - y1) * 12 + m2 - m1;
+                if (DOB.Date.AddMonths(wholeMonths) > OnDate.Date)
+                    wholeMonths--;
+                Age = wholeMonths / 12;
+                Months = wholeMonths % 12;
+                // The days are those from DOB moved on by the whole years and months to OnDate.
+                Days = (OnDate.Date - DOB.Date.AddMonths(wholeMonths)).Days;
 
                 return Age.ToString() + "/" + Months.ToString() + "/" + Days.ToString();
             }

@@ -372,8 +372,10 @@ namespace MiraLin.Classes
             var _relist = new List<CustStatementBalance>();
             using (MelvinixDataContext _FDC = new MelvinixDataContext())
             {
-                // Fallback used when no row of the customer has a non-zero Balance.
-                DateTime _rowdate = DateTime.Now.AddYears(-1);
+                // Fallback used when no row of the customer has a non-zero Balance; such a customer
+                // is left for CalcCustBalances.
+                DateTime _fallback = DateTime.Now.AddYears(-1);
+                DateTime _rowdate = _fallback;
                 try
                 {
                     // When no rows match, the Max query returns SQL NULL, which cannot be
@@ -383,9 +385,9 @@ namespace MiraLin.Classes
                 }
                 catch (Exception)
                 {
-                    _rowdate = DateTime.Now.AddYears(-1);
+                    _rowdate = _fallback;
                 }
-                if (_rowdate != DateTime.Now.AddYears(-1))
+                if (_rowdate != _fallback)
                 {
                     // Loads every row on or after the anchor date, oldest first, into memory, so
                     // that both projections below work from the same list.

@@ -266,9 +266,9 @@ namespace MiraLin.Classes
             {
                 try
                 {
-                    // Invoice numbers are de-duplicated before Take, so an invoice with several
-                    // lines for the item counts once towards the five.
-                    foreach (string Inv in FDC.InvoiceLines.Where(x => x.PartNumber == ItemCode).OrderByDescending(x => x.ILineID).Select(x => x.InvoiceNumber).Distinct().Take(5).ToList())
+                    // Invoice numbers are grouped and ordered by their newest line for the item
+                    // before Take, so an invoice with several lines counts once towards the five.
+                    foreach (string Inv in FDC.InvoiceLines.Where(x => x.PartNumber == ItemCode).GroupBy(x => x.InvoiceNumber).OrderByDescending(g => g.Max(x => x.ILineID)).Select(g => g.Key).Take(5).ToList())
                     {
                         // Each selected invoice's lines are fetched in a separate query, so this
                         // runs up to six round trips in all.

@@ -6,7 +6,7 @@ namespace MelvinixDataLib
     [Table(Name = "dbo.Journal")]
     public partial class Journal
     {
-        [Column] public double? Balance { get; set; }
+        [Column] public double Balance { get; set; }
         [Column] public string Client { get; set; }
         [Column] public DateTime? JournalDate { get; set; }
         [Column(IsPrimaryKey = true, IsDbGenerated = true)] public int JournalKey { get; set; }

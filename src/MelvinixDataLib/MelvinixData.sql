@@ -345,7 +345,7 @@ CREATE TABLE dbo.InvSize (
   SizeDescr nvarchar(255) NULL
 );
 CREATE TABLE dbo.Journal (
-  Balance float NULL,
+  Balance float NOT NULL DEFAULT 0,
   Client nvarchar(255) NULL,
   JournalDate datetime NULL,
   JournalKey int IDENTITY(1,1) NOT NULL PRIMARY KEY,

@@ -57,7 +57,7 @@ sealed class Catalog
 {
     static readonly ConcurrentDictionary<string, Catalog> all = new(StringComparer.OrdinalIgnoreCase);
     public readonly string Name, Db, ConnStr;
-    public readonly NpgsqlDataSource Source;
+    public NpgsqlDataSource Source;
     public readonly ConcurrentDictionary<string, string> Names = new();
     public uint TinyOid;
     readonly ConcurrentDictionary<(uint, int), string> cols = new();
@@ -68,9 +68,14 @@ sealed class Catalog
         Name = name;
         Db = (Program.Prefix + name).ToLowerInvariant();
         ConnStr = $"Host={Program.Host};Username={Program.User};Database={Db};Timezone={TimeZoneInfo.Local.Id};Include Error Detail=true;Command Timeout=0";
+        Source = NewSource();
+    }
+
+    NpgsqlDataSource NewSource()
+    {
         var b = new NpgsqlDataSourceBuilder(ConnStr);
         b.AddTypeInfoResolverFactory(new TinyResolver());
-        Source = b.Build();
+        return b.Build();
     }
 
     public static Catalog Open(string name)
@@ -137,6 +142,8 @@ sealed class Catalog
                 }
                 Exec(a, $"COMMENT ON DATABASE {qd} IS '{hash}'");
                 NpgsqlConnection.ClearAllPools();
+                // The old pool's connections and type oids belong to the dropped database.
+                if (cur != null) { Source.Dispose(); Source = NewSource(); }
                 cols.Clear();
             }
         }

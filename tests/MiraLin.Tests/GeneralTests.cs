@@ -17,11 +17,13 @@ namespace MiraLin.Tests
             Assert.Equal(D(2023, 2, 28), GetTheLastDayOfMonth(D(2023, 2, 1)));
             Assert.Equal(D(2025, 12, 31), GetTheLastDayOfMonth(D(2025, 12, 31)));
 
-            // Days past the birth day count from the month's end (31 - 10); else they borrow April's 30 days.
+            // Whole years and months, then the days from the date they reach: 31 Jan moved on a month is 29 Feb.
             Assert.Equal("30/2/10", CBusinessDay.Age(D(1990, 3, 10), D(2020, 5, 20)));
             Assert.Equal("30/1/25", CBusinessDay.Age(D(1990, 3, 10), D(2020, 5, 5)));
             Assert.Equal("29/10/26", CBusinessDay.Age(D(1990, 3, 10), D(2020, 2, 5)));
             Assert.Equal("30/0/0", CBusinessDay.Age(D(1990, 3, 10), D(2020, 3, 10)));
+            Assert.Equal("0/1/1", CBusinessDay.Age(D(2000, 1, 31), D(2000, 3, 1)));
+            Assert.Equal("0/1/1", CBusinessDay.Age(D(2000, 3, 31), D(2000, 5, 1)));
 
             // 2024-01-01 is a Monday.
             Assert.Equal(0, CBusinessDay.GetWeeks(D(2024, 1, 1), D(2024, 1, 5)));

@@ -112,8 +112,21 @@ namespace MiraLin.Tests
             History.CalcCustBalancesLast("C1", false);
             using (var db = new MelvinixDataContext())
             {
-                Assert.Equal(new double?[] { 200, 1, 174.87, 174.87, 180 }, db.Journals.Where(x => x.Client == "C1").OrderBy(x => x.JournalDate).Select(x => x.Balance));
+                Assert.Equal(new double[] { 200, 1, 174.87, 174.87, 180 }, db.Journals.Where(x => x.Client == "C1").OrderBy(x => x.JournalDate).Select(x => x.Balance));
                 Assert.Equal(0, db.Journals.Single(x => x.Client == "C2").Balance);
+            }
+
+            // A row added without a balance continues from the latest stored one (day 15, 180); a customer
+            // with no stored balance is left for CalcCustBalances, however recent the rows.
+            Db.Exec("INSERT INTO Journal (Client, JournalDate, Amount) VALUES ('C1', {0}, 50)", D(20));
+            Db.Exec("INSERT INTO Journal (Client, JournalDate, Amount, Balance) VALUES ('C3', {0}, 500, 0), ('C3', {1}, 100, 0), ('C3', {2}, -40, 0)",
+                DateTime.Now.AddYears(-2), DateTime.Now.AddDays(-10), DateTime.Now.AddDays(-5));
+            History.CalcCustBalancesLast("C1", false);
+            History.CalcCustBalancesLast("C3", false);
+            using (var db = new MelvinixDataContext())
+            {
+                Assert.Equal(230, db.Journals.Single(x => x.JournalDate == D(20)).Balance);
+                Assert.All(db.Journals.Where(x => x.Client == "C3"), x => Assert.Equal(0, x.Balance));
             }
         }
 

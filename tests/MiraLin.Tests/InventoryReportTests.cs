@@ -304,7 +304,7 @@ namespace MiraLin.Tests
             var b = Item("P2", 4, "B1"); b.LastReceivedDate = D(4, 1); b.LastSellingDate = D(4, 2);
             var c = Item("P4", 1, ""); c.LastReceivedDate = D(6, 1); c.LastSellingDate = D(6, 2);
             var e = Item("P4", 2, ""); e.LastReceivedDate = D(6, 3); e.LastSellingDate = D(6, 4);
-            var ga = Alias("P9", "P9-B", "AB"); ga.Colour = "Blue";
+            var ga = Alias("P9", "P9-B", "AB"); ga.Colour = "Blue"; ga.Size = "XL";
             Add(a, b, c, e, Item("P5", 0, "B5"), new InventoryWarehouse { PartNumber = "P1", WareHouse = "W1", OnHandQty = 3, ConsOHQty = 1 },
                 Alias("P1", "P1-R", "AB", 2), ga, Alias("P1", "P1-G", "AG"), Alias("P2", "P2-X", ""), Alias("P2", "P2-Y", ""));
 
@@ -327,7 +327,7 @@ namespace MiraLin.Tests
             Assert.Null(al[1].Description);
 
             var nm = GetAliasesNoMaster().Single();
-            Assert.Equal(("P9", "P9-B", "AB", "Blue"), (nm.Itemcode, nm.Alias, nm.AliasBarcode, nm.Colour));
+            Assert.Equal(("P9", "P9-B", "AB", "Blue", "XL"), (nm.Itemcode, nm.Alias, nm.AliasBarcode, nm.Colour, nm.Size));
         }
 
         [Fact]

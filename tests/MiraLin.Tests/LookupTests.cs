@@ -75,6 +75,11 @@ namespace MiraLin.Tests
             Assert.Equal("Spring", other[1].Description);
             Assert.Empty(LookupLists.WhatOtherCustomersBought("P1"));
             Assert.Empty(LookupLists.WhatOtherCustomersBought("ZZ"));
+            // Only the five invoices with the newest lines for P2 count, each once (I8 holds P2 twice).
+            foreach (var n in new[] { 4, 5, 6, 7, 8 })
+                Db.Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, Description, CostPrice) VALUES ({0}, 'P2', 'Nut', 1), ({0}, {1}, 'Part', 1)", "I" + n, "Q" + n);
+            Db.Exec("INSERT INTO InvoiceLine (InvoiceNumber, PartNumber, CostPrice) VALUES ('I8', 'P2', 1)");
+            Assert.Equal(new[] { "Q4", "Q5", "Q6", "Q7", "Q8" }, LookupLists.WhatOtherCustomersBought("P2").Select(x => x.ItemCode).OrderBy(x => x));
         }
 
         [Fact]

@@ -53,6 +53,19 @@ namespace MiraLin.Tests
                 "ReferenceNumber, TransactionDocumentType, TransactionDocumentSubType, IsActive, Consignment) VALUES ({0}, {1}, {1}, {2}, 2, {3}, 'S1', 'PO1', {4}, {5}, {6}, 1, {7})",
                 part, date, qty, qty * 2, reference, type, sub, cons);
 
+        // Eight lot-size items of group LOT, each with two aliases holding 3 own and 1 consignment and no movements.
+        void LotItems()
+        {
+            for (int i = 1; i <= 8; i++)
+            {
+                Item("LOT" + i, 0, 0, "LOT", true);
+                foreach (var s in new[] { "-A", "-B" })
+                    db.InventoryAlias.InsertOnSubmit(new InventoryAlia { Itemcode = "LOT" + i, Alias = "LOT" + i + s, OnHandQty = 3, ConsOnHandQty = 1, AltCost = 4,
+                        LastReceivedDate = D, LastSellingDate = D });
+            }
+            db.SubmitChanges();
+        }
+
         // With MONO_IOMAP=all Mono opens C:\temp\x as C:/temp/x below the working folder (File.Delete does not map), without it
         // as a file named C:\temp\x there; the tests make that folder as a Windows caller has C:\temp.
         static string[] ReadAndDelete(string path)
@@ -124,6 +137,9 @@ namespace MiraLin.Tests
             Assert.Equal(new object[] { 3d, 5d, 5d, 20d, true }, new object[] { a.CurrentOHQty, a.TotalGVRQty, a.ExpectedOHQty, a.TotalCost, a.IsAlias });
             Assert.Equal(7, Inv.AnalizeInventoryQty(D, "*", "G", "*", "*", false).Single(x => x.PartNumber == "L1").ExpectedOHQty);
             Assert.Empty(Inv.AnalizeInventoryQty(D, "WH2", "*", "*", "*", false));
+            // Analysed in parallel, every alias of every lot-size item is still listed.
+            LotItems();
+            Assert.Equal(16, Inv.AnalizeInventoryQty(D, "*", "LOT", "*", "*", true).Count(x => x.IsAlias));
 
             var c = Inv.AnalizeInventoryCost(D, "*", "G", "", "*").Single(x => x.PartNumber == "Q1");
             // Weighted cost counts every receipt: (10*2 + 30*4 + 4*2 + 50*2) / 94.
@@ -196,6 +212,9 @@ namespace MiraLin.Tests
             Assert.Equal(3, lines.Length);
             Assert.Equal("W3,W3 desc,BW3,5,0,0,0,0,0,0,-5,2,0,1,0,0,0,0,0,0,-1", lines[1]);
             Assert.Equal("W1,W1 desc,BW1,4,10,0,3,0,0,7,3,2,14,2,5,0,0,0,0,5,3", lines[2]);
+            // With aliases, each alias of the lot-size items is a row of its own (3 and 1 held, none expected).
+            LotItems();
+            Assert.Equal(16, ReadAndDelete(Inv.WholeSystemAnalyze(true)).Count(x => x.StartsWith("LOT") && x.EndsWith(",-1")));
         }
 
         [Fact]

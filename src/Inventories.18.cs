@@ -21,6 +21,17 @@ namespace MiraLin
     public partial class Inventories
     {
         /// <summary>
+        /// Reads each product's aliases with the product, so that no thread of the parallel
+        /// analyses queries the shared context.
+        /// </summary>
+        static System.Data.Linq.DataLoadOptions LoadAliasesWithItems()
+        {
+            var LoadAliases = new System.Data.Linq.DataLoadOptions();
+            LoadAliases.LoadWith<MelvinixDataLib.Inventory>(I => I.InventoryAlias);
+            return LoadAliases;
+        }
+
+        /// <summary>
         /// Each filter argument set to "*" or "" means no filter on that field; any other value is
         /// compared trimmed and case-insensitively. IncludeAlias only matters for products whose
         /// LotSize is true. The returned list comes from a ConcurrentBag, so its order follows no
@@ -34,11 +45,7 @@ namespace MiraLin
 
             using (var DC = new MelvinixDataContext())
             {
-                // The aliases are read with the items, so that no thread of the loop below queries
-                // the shared context.
-                var LoadAliases = new System.Data.Linq.DataLoadOptions();
-                LoadAliases.LoadWith<MelvinixDataLib.Inventory>(I => I.InventoryAlias);
-                DC.LoadOptions = LoadAliases;
+                DC.LoadOptions = LoadAliasesWithItems();
                 // Build inventory query
                 var invQuery = PredicateBuilder.True<MelvinixDataLib.Inventory>();
                 // Division restricts warehouse rows, while Group, Type and Brand restrict the

@@ -171,11 +171,8 @@ namespace MiraLin
 
                 using (var FDB = new MelvinixDataLib.MelvinixDataContext())
                 {
-                    // The items and their aliases are read before the loop, so that no thread
-                    // queries the shared context.
-                    var LoadAliases = new System.Data.Linq.DataLoadOptions();
-                    LoadAliases.LoadWith<MelvinixDataLib.Inventory>(I => I.InventoryAlias);
-                    FDB.LoadOptions = LoadAliases;
+                    // The items and their aliases are read before the loop.
+                    FDB.LoadOptions = LoadAliasesWithItems();
                     // Items are analysed concurrently, so results go into a ConcurrentBag and
                     // their order is lost until the sort below. Each item makes its own
                     // GetItemAnalysis round trip.

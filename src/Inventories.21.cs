@@ -56,9 +56,9 @@ namespace MiraLin
                     // analysis gives 0.
                     InvList.AnalisedQty = alNList.Select(x => x.OHQty + x.ConsOHQty).LastOrDefault();
                     // Sums normal plus consignment stock over every warehouse row for this alias,
-                    // e.g. rows of 2+1 and 4+0 give 7. This is one extra query per alias inside
-                    // the loop.
-                    InvList.WHTotalQty = FC.InventoryAliasWarehouses
+                    // e.g. rows of 2+1 and 4+0 give 7; an alias with no warehouse row gives 0.
+                    // These are extra queries per alias inside the loop.
+                    InvList.WHTotalQty = FC.InventoryAliasWarehouses.Count(x => x.Alias == InvList.Alias) == 0 ? 0 : FC.InventoryAliasWarehouses
                         .Where(x => x.Alias == InvList.Alias)
                         .Sum(x => x.OnHandQty + x.ConsOnHandQty);
                 }

@@ -76,6 +76,8 @@ namespace MiraLin.Tests
             Db.Exec("INSERT INTO GRVLine (GRVNumber, PartNumber, AliasItemcode, Qty, Warehouse) VALUES ('G1', 'ITM1', 'ITM1-R', 4, 'WH1'), ('G2', 'ITM1', 'ITM1-R', 1, 'WH1')");
             Assert.Equal(new[] { "ITM1-B:BLUE:3:0:3:0", "ITM1-R:RED:5:5:6:2" },
                 GetAliasAnalysisList("ITM1").Select(x => $"{x.Alias}:{x.Colour}:{x.OnHand}:{x.AnalisedQty}:{x.WHTotalQty}:{x.IA.Count}"));
+            // ITM2-X has no warehouse row yet: its total is 0.
+            Assert.Equal("ITM2-X:2:0", GetAliasAnalysisList("ITM2").Select(x => $"{x.Alias}:{x.OnHand}:{x.WHTotalQty}").Single());
 
             Assert.Equal(new[] { "ITM1:6:1:2:8:1", "ITM2:2:0:1:2:0" },
                 GetAliasItemList("*", "", "*", "*").Select(x => $"{x.PartNumber}:{x.CurrentOHQty}:{x.CurrentConsOHQty}:{x.AliasItemCount}:{x.AliasOH}:{x.AliasConsOH}"));

@@ -160,13 +160,12 @@ namespace MiraLin.Classes
                     _lah_Item.Type = X.Type;
                     _lah_Item.InvoiceNumber = X.InvoiceNumber;
                     _lah_Item.OpenedBy = X.OpenedBy;
-                    // DateOpened, TargetDate, StatusDate and DateClosed are read through .Value,
-                    // which throws InvalidOperationException when null, so every case must have
-                    // all four dates set.
-                    _lah_Item.DateOpened = X.DateOpened.Value;
-                    _lah_Item.TargetDate = X.TargetDate.Value;
-                    _lah_Item.StatusDate = X.StatusDate.Value;
-                    _lah_Item.DateClosed = X.DateClosed.Value;
+                    // A date the case does not have yet, such as DateClosed of an open case, is
+                    // listed as DateTime.MinValue.
+                    _lah_Item.DateOpened = X.DateOpened ?? DateTime.MinValue;
+                    _lah_Item.TargetDate = X.TargetDate ?? DateTime.MinValue;
+                    _lah_Item.StatusDate = X.StatusDate ?? DateTime.MinValue;
+                    _lah_Item.DateClosed = X.DateClosed ?? DateTime.MinValue;
                     _lah_Item.Opened = X.Opened;
                     _lah_Item.Motivate = X.Motivate;
                     _lah_Item.WIP = X.WIP;

@@ -69,9 +69,9 @@ namespace MiraLin.Tests
             Assert.Equal(D(20), rows[2].DateClosed);
             Assert.Empty(History.GetCustLAHistList("ZZ"));
 
-            // A case without a closing date cannot be listed.
+            // An open case without a closing date is still listed.
             Db.Exec("UPDATE LegalyArmed SET DateClosed = NULL WHERE CaseNumber = '11'");
-            Assert.Throws<InvalidOperationException>(() => History.GetCustLAHistList("C2"));
+            Assert.Equal("Shotgun", History.GetCustLAHistList("C2").Single().Description);
         }
 
         static void Journal(string table, string client, int day, double amount, double intAmount = 0) =>

@@ -149,7 +149,7 @@ namespace MiraLin.Classes
 
         /// <summary>
         /// Returns the greatest ClosedDate over the customer's invoice headers, or the current time
-        /// minus five years when the customer has no invoices.
+        /// minus five years when the customer has no invoices or none with a ClosedDate.
         /// </summary>
         public static DateTime GetCustLastInvoiceDate(string CustNumber)
         {
@@ -160,9 +160,9 @@ namespace MiraLin.Classes
             using (MelvinixDataContext FDC = new MelvinixDataContext())
             {
                 // The Any check keeps Max from running over an empty set, which would give no
-                // value to cast to DateTime.
+                // value to cast to DateTime; invoices with no ClosedDate count as none.
                 if (FDC.InvoiceHeaders.Any(x => x.CustomerNumber == CustNumber))
-                    LastDate = (DateTime)FDC.InvoiceHeaders.Where(x => x.CustomerNumber == CustNumber).Max(x => x.ClosedDate);
+                    LastDate = FDC.InvoiceHeaders.Where(x => x.CustomerNumber == CustNumber).Max(x => x.ClosedDate) ?? DateTime.Now.AddYears(-5);
                 else
                     LastDate = DateTime.Now.AddYears(-5);
             }
@@ -238,7 +238,7 @@ namespace MiraLin.Classes
                             {
                                 CustomerPurchaseHistory Hist = new CustomerPurchaseHistory();
                                 Hist.Description = IL.Description;
-                                Hist.InvoiceDate = (DateTime)item.ClosedDate;
+                                Hist.InvoiceDate = item.ClosedDate ?? DateTime.MinValue;
                                 Hist.ItemCode = IL.PartNumber;
                                 Hist.SalesPrice = (double)IL.UnitPrice;
                                 LstPrev.Add(Hist);

@@ -59,6 +59,9 @@ namespace MiraLin.Tests
             Assert.Equal(new DateTime(2026, 1, 20), hist[0].InvoiceDate);
 
             Assert.InRange(LookupLists.GetCustLastInvoiceDate("ZZ"), DateTime.Now.AddYears(-5).AddMinutes(-1), DateTime.Now.AddYears(-5));
+            // Only open invoices (no ClosedDate) count as no invoice.
+            Db.Exec("INSERT INTO InvoiceHeader (InvoiceNumber, CustomerNumber) VALUES ('I9', 'C3')");
+            Assert.InRange(LookupLists.GetCustLastInvoiceDate("C3"), DateTime.Now.AddYears(-5).AddMinutes(-1), DateTime.Now.AddYears(-5));
             Assert.Equal(0, LookupLists.GetCustInvoiceTotals("ZZ"));
             Assert.Equal("SYS", LookupLists.GetCustLastSalesPerson("ZZ"));
             Assert.Empty(LookupLists.GetCustPurchaseHistory("ZZ"));

@@ -77,8 +77,9 @@ namespace MiraLin
 
                 // Get inventory items
                 var inventories = DC.Inventories.Where(invQuery);
-                // The join yields one row per matching warehouse row, so a product with rows in
-                // several warehouses is returned and analysed once per row.
+                // The join yields one row per matching warehouse row; a product with rows in
+                // several warehouses is the same tracked object each time, so Distinct below keeps
+                // it once.
                 var invWarehouses = DC.InventoryWarehouses.Where(invWhQuery);
 
                 // Join with warehouse information
@@ -90,7 +91,7 @@ namespace MiraLin
                                      select h.Invent;
 
                 // Process items in parallel
-                Parallel.ForEach(MelvinixInventory.ToList(), item =>
+                Parallel.ForEach(MelvinixInventory.ToList().Distinct(), item =>
                 {
                     // A failure on one product is written to the console and that product is left
                     // out of the result; the other products are still analysed.
@@ -143,9 +144,8 @@ namespace MiraLin
                         }
                         else
                         {
-                            // For non-alias products, OnHandQty and LastReceivedCost are read with
-                            // .Value. A null in either throws, and the catch below leaves the
-                            // product out.
+                            // For non-alias products, a null OnHandQty or LastReceivedCost counts
+                            // as 0.
                             var MelvinixItemAna = GetItemAnalysis(item.PartNumber, FromDate);
                             // These values are computed the same way as in the alias branch, but
                             // they use the product's own barcode, quantities and LastReceivedCost.
@@ -154,7 +154,7 @@ namespace MiraLin
                                 PartNumber = item.PartNumber,
                                 Description = item.Description,
                                 Barcode = item.Barcode,
-                                CurrentOHQty = (double)item.OnHandQty.Value,
+                                CurrentOHQty = item.OnHandQty ?? 0,
                                 CurrentConsOHQty = item.ConsOHQty,
                                 TotalGVRQty = MelvinixItemAna.Where(x => x.TransType == "GRV" && x.Consignment == false).Sum(x => x.Qty1),
                                 TotalGVRConsQty = MelvinixItemAna.Where(x => x.TransType == "GRV" && x.Consignment == true).Sum(x => x.Qty1),
@@ -170,8 +170,8 @@ namespace MiraLin
                                 TotalAdjustConsQty = MelvinixItemAna.Where(x => x.TransType == "ADJ" && x.Consignment == true).Sum(x => x.Qty1),
                                 ExpectedOHQty = Math.Max(0, MelvinixItemAna.Select(x => x.OHQty).LastOrDefault()),
                                 ExpectedConsOHQty = Math.Max(0, MelvinixItemAna.Select(x => x.ConsOHQty).LastOrDefault()),
-                                LastReceivedCost = (double)item.LastReceivedCost.Value,
-                                TotalCost = Math.Round((MelvinixItemAna.Select(x => x.OHQty).LastOrDefault() * (double)item.LastReceivedCost.Value), 2),
+                                LastReceivedCost = item.LastReceivedCost ?? 0,
+                                TotalCost = Math.Round((MelvinixItemAna.Select(x => x.OHQty).LastOrDefault() * (item.LastReceivedCost ?? 0)), 2),
                                 IsAlias = false
                             };
 

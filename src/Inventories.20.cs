@@ -209,9 +209,8 @@ namespace MiraLin
         /// <summary>
         /// For each matching item, reads transaction totals since FromDate twice: once normal and
         /// once consignment (last argument true). From these it derives the expected on-hand. The
-        /// join to warehouse rows yields one entry per matching warehouse row, so an item in two
-        /// warehouses appears twice when Division is not filtered. The quantity calls receive no
-        /// warehouse, so such duplicates carry the same figures.
+        /// join to warehouse rows yields one row per matching warehouse row; an item in two
+        /// warehouses is the same tracked object each time, so Distinct keeps it once.
         /// </summary>
         public static List<ItemQtyCostAnalysis> AnalizeInventoryCost(DateTime FromDate, string Division, string Group, string Type, string Brand)
         {
@@ -236,7 +235,7 @@ namespace MiraLin
                 foreach (var item in (from Invent in MyDB.Inventories.Where(whereInvPredicate)
                                       join InvWH in MyDB.InventoryWarehouses.Where(whereWHPredicate)
                                       on Invent.PartNumber equals InvWH.PartNumber
-                                      select Invent).ToList())
+                                      select Invent).ToList().Distinct())
                 {
                     var qtyArr = new double[5];
                     var qtyArrCons = new double[5];
@@ -245,10 +244,10 @@ namespace MiraLin
                     ItemQtyCostAnalysis aItem = new ItemQtyCostAnalysis();
                     aItem.PartNumber = item.PartNumber;
                     aItem.Description = item.Description;
-                    aItem.CurrentOHQty = (double)item.OnHandQty;
+                    aItem.CurrentOHQty = item.OnHandQty ?? 0;
                     aItem.CurrentConsOHQty = item.ConsOHQty;
-                    aItem.CurrentLRC = (double)item.LastReceivedCost;
-                    aItem.CurrentSelling = (double)item.UnitPrice;
+                    aItem.CurrentLRC = item.LastReceivedCost ?? 0;
+                    aItem.CurrentSelling = item.UnitPrice ?? 0;
                     // The array positions used here are 0 invoices, 1 CCV, 2 GRV, 3 credits and 4
                     // IBT, in both arrays.
                     aItem.TotalGVRQty = qtyArr[2];

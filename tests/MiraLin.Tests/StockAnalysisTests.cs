@@ -145,6 +145,16 @@ namespace MiraLin.Tests
             // Weighted cost counts every receipt: (10*2 + 30*4 + 4*2 + 50*2) / 94.
             Assert.Equal(new[] { 40d, 4d, 4d, 2d, 2d, 38d, 2d, 248d / 94 },
                 new[] { c.TotalGVRQty, c.TotalGVRConsQty, c.TotalInvoiceQty, c.TotalInvoiceConsQty, c.TotalCreditQty, c.ExpectedOHQty, c.ExpectedConsOHQty, c.AvgCost });
+
+            // Q1 and LOT1 are stocked in a second warehouse, and L1 has no on-hand, cost or price: each is still listed once.
+            db.InventoryWarehouses.InsertOnSubmit(new InventoryWarehouse { PartNumber = "Q1", WareHouse = "WH2", OnHandQty = 0 });
+            db.InventoryWarehouses.InsertOnSubmit(new InventoryWarehouse { PartNumber = "LOT1", WareHouse = "WH2", OnHandQty = 0 });
+            db.SubmitChanges();
+            db.ExecuteCommand("UPDATE Inventory SET OnHandQty = NULL, LastReceivedCost = NULL, UnitPrice = NULL WHERE PartNumber = 'L1'");
+            Assert.Equal(new[] { "L1:0:0", "Q1:5:76" }, Inv.AnalizeInventoryQty(D, "*", "G", "*", "*", false).OrderBy(x => x.PartNumber)
+                .Select(x => x.PartNumber + ":" + x.CurrentOHQty + ":" + x.TotalCost));
+            Assert.Equal(16, Inv.AnalizeInventoryQty(D, "*", "LOT", "*", "*", true).Count(x => x.IsAlias));
+            Assert.Equal(new[] { "L1:0", "Q1:5" }, Inv.AnalizeInventoryCost(D, "*", "G", "*", "*").OrderBy(x => x.PartNumber).Select(x => x.PartNumber + ":" + x.CurrentOHQty));
         }
 
         [Fact]

@@ -290,8 +290,8 @@ namespace MiraLin
         /// <summary>
         /// For each alias of the item that has a row in WareHouseFrom, moves its own and consigned
         /// stock into WareHouseTo and then deletes the source row. Aliases with no source row are
-        /// skipped. Alias totals are not recalculated, because the quantities only change
-        /// warehouse.
+        /// skipped, and so is every alias when both warehouses are the same once trimmed. Alias
+        /// totals are not recalculated, because the quantities only change warehouse.
         /// </summary>
         public static void RemoveAliasesFromWarehouse(string ItemCode, string WareHouseFrom, string WareHouseTo)
         {
@@ -305,7 +305,7 @@ namespace MiraLin
                 {
                     InventoryAliasWarehouse AliasWH = new InventoryAliasWarehouse();
                     AliasWH = (from i in invcon.InventoryAliasWarehouses where i.Alias == InvAlias.Alias && i.WareHouse.Trim() == WareHouseFrom.Trim() select i).FirstOrDefault();
-                    if (AliasWH != null)
+                    if (AliasWH != null && WareHouseFrom.Trim().ToUpper() != WareHouseTo.Trim().ToUpper())
                     {
                         // If the target has no row, the source quantities are copied into a new
                         // row. Otherwise they are added to the existing target row.

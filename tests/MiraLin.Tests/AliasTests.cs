@@ -180,6 +180,8 @@ namespace MiraLin.Tests
             // WH1 rows go to a new WH3, then WH3 rows are added to the existing WH2 rows.
             RemoveAliasesFromWarehouse("ITM1", "WH1", "WH3");
             RemoveAliasesFromWarehouse("ITM1", "WH3", "WH2");
+            // A move into the same warehouse leaves the stock where it is.
+            RemoveAliasesFromWarehouse("ITM1", "WH2", " WH2");
             Assert.Equal("WH2:5/1", Wh("ITM1-R"));
             Assert.Equal("WH2:3/0", Wh("ITM1-B"));
             var audit = Audit().Split('|').Select(x => x.Trim()).ToList();

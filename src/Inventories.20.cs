@@ -46,10 +46,9 @@ namespace MiraLin
                         MyDB.InventoryAliasWarehouses.InsertOnSubmit(aWarehouse);
                         MyDB.SubmitChanges();
                     }
-                    // Only rows whose OnHandQty differs are rewritten. A row that matches on
-                    // OnHandQty but differs on ConsOnHandQty is left as it is. ToList snapshots
-                    // the rows so that editing them does not disturb the enumeration.
-                    foreach (var itemW in item.InventoryAliasWarehouses.Where(wr => wr.OnHandQty != item.OnHandQty).ToList())
+                    // Only rows whose OnHandQty or ConsOnHandQty differs are rewritten. ToList
+                    // snapshots the rows so that editing them does not disturb the enumeration.
+                    foreach (var itemW in item.InventoryAliasWarehouses.Where(wr => wr.OnHandQty != item.OnHandQty || wr.ConsOnHandQty != item.ConsOnHandQty).ToList())
                     {
                         var myWH = new InventoryAliasWarehouse();
                         // The row is fetched again by ID in the same context, so the edit goes to
@@ -277,7 +276,8 @@ namespace MiraLin
 
         /// <summary>
         /// Lists lot-size, non-web items with their own on-hand and the count and summed on-hand of
-        /// their aliases. The whole projection runs as one SQL query.
+        /// their aliases. Division keeps the items with a warehouse row there. The whole projection
+        /// runs as one SQL query.
         /// </summary>
         public static List<AliasItemList> GetAliasItemList(string Division, string Group, string Type, string Brand)
         {
@@ -287,6 +287,8 @@ namespace MiraLin
                 Expression<Func<Inventory, bool>> whereInvPredicate = PredicateBuilder.True<Inventory>();
                 // Only items with LotSize set are listed.
                 whereInvPredicate = whereInvPredicate.And(I => I.LotSize == true);
+                if (Division != "*" && Division != "")
+                    whereInvPredicate = whereInvPredicate.And(I => I.InventoryWarehouses.Any(W => W.WareHouse.ToUpper().Trim() == Division.ToUpper().Trim()));
                 if (Group != "*" && Group != "")
                     whereInvPredicate = whereInvPredicate.And(I => I.InventoryGroup.ToUpper().Trim() == Group.ToUpper().Trim());
                 if (Type != "*" && Type != "")
@@ -294,7 +296,7 @@ namespace MiraLin
                 if (Brand != "*" && Brand != "")
                     whereInvPredicate = whereInvPredicate.And(I => I.InventoryCategory.ToUpper().Trim() == Brand.ToUpper().Trim());
                 whereInvPredicate = whereInvPredicate.And(I => I.WebActive == false);
-                // Any query failure is swallowed, and the empty list created above is returned.
+                // Any query failure reaches the caller.
                 try
                 {
                     tempList = ((from x in MyDB.Inventories.Where(whereInvPredicate)
@@ -302,7 +304,7 @@ namespace MiraLin
                                  {
                                      PartNumber = (x.PartNumber == null ? "NA" : x.PartNumber),
                                      Description = (x.Description == null ? "NA" : x.Description),
-                                     CurrentOHQty = (double)x.OnHandQty == null ? 0 : (double)x.OnHandQty,
+                                     CurrentOHQty = x.OnHandQty ?? 0,
                                      CurrentConsOHQty = x.ConsOHQty,
                                      AliasItemCount = x.InventoryAlias.Count == 0 ? 0 : x.InventoryAlias.Count,
                                      AliasOH = x.InventoryAlias.Count == 0 ? 0 : x.InventoryAlias.Sum(a => a.OnHandQty),
@@ -311,6 +313,7 @@ namespace MiraLin
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
             }
@@ -329,6 +332,8 @@ namespace MiraLin
             {
                 Expression<Func<Inventory, bool>> whereInvPredicate = PredicateBuilder.True<Inventory>();
                 whereInvPredicate = whereInvPredicate.And(I => I.LotSize == true);
+                if (Division != "*" && Division != "")
+                    whereInvPredicate = whereInvPredicate.And(I => I.InventoryWarehouses.Any(W => W.WareHouse.ToUpper().Trim() == Division.ToUpper().Trim()));
                 if (Group != "*" && Group != "")
                     whereInvPredicate = whereInvPredicate.And(I => I.InventoryGroup.ToUpper().Trim() == Group.ToUpper().Trim());
                 if (Type != "*" && Type != "")
@@ -336,7 +341,7 @@ namespace MiraLin
                 if (Brand != "*" && Brand != "")
                     whereInvPredicate = whereInvPredicate.And(I => I.InventoryCategory.ToUpper().Trim() == Brand.ToUpper().Trim());
                 whereInvPredicate = whereInvPredicate.And(I => I.WebActive == false);
-                // If anything throws mid-loop, the catch returns the entries already gathered.
+                // If anything throws mid-loop, the error reaches the caller.
                 try
                 {
                     var qInv = new List<Inventory>();
@@ -350,10 +355,9 @@ namespace MiraLin
                                 AliasItemList aItem = new AliasItemList();
                                 aItem.PartNumber = inv.PartNumber == null ? "NA" : inv.PartNumber;
                                 aItem.Description = inv.Description == null ? "NA" : inv.Description;
-                                var myOH = inv.OnHandQty.Value;
-                                // OnHandQty.Value throws when the item's quantity is null, and
-                                // that lands in the catch below.
-                                aItem.CurrentOHQty = (double)inv.OnHandQty.Value;
+                                var myOH = inv.OnHandQty ?? 0;
+                                // A null on-hand quantity counts as 0.
+                                aItem.CurrentOHQty = inv.OnHandQty ?? 0;
                                 aItem.CurrentConsOHQty = inv.ConsOHQty;
                                 aItem.AliasItemCount = inv.InventoryAlias.Count == 0 ? 0 : inv.InventoryAlias.Count;
                                 aItem.AliasOH = inv.InventoryAlias.Count == 0 ? 0 : inv.InventoryAlias.Sum(a => a.OnHandQty);
@@ -368,6 +372,7 @@ namespace MiraLin
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
             }

@@ -433,9 +433,9 @@ namespace MiraLin
                             // Share of the received value that has moved out, net of stock still
                             // on hand, rounded to one decimal and floored at 0. Example: 10 units
                             // at 10.00 (100.00), sales 70.00 plus IBT 30.00, and 2 units on hand
-                            // worth 20.00 give (100−20)/100×100 = 80.0.
+                            // worth 20.00 give (100−20)/100×100 = 80.0. A line of zero value gives 0.
                             double ItemPerc = Math.Round((GRVCI.SalesTotal + GRVCI.IBTTotal + GRVCI.CCVTotal - ItemOH) / GRVCI.GRVTotal * 100.0, 1);
-                            GRVCI.SalesPerc = ItemPerc <= 0 ? 0 : ItemPerc;
+                            GRVCI.SalesPerc = ItemPerc > 0 ? ItemPerc : 0;
                             GRVCIs.Add(GRVCI);
                         }
 
@@ -462,7 +462,7 @@ namespace MiraLin
                             GRVFIL.TotalCostToRemove = TypeGroup.Sum(x => x.TotalCostToRemove);
                             // Same net-of-on-hand percentage as at line level, computed on the
                             // group sums and floored at 0.
-                            GRVFIL.SalesPerc = Math.Round((GRVFIL.TotalOutCost - GRVFIL.TotalCostToRemove) / GRVFIL.GRVAmount * 100.0, 1) < 0 ? 0 : Math.Round((GRVFIL.TotalOutCost - GRVFIL.TotalCostToRemove) / GRVFIL.GRVAmount * 100.0, 1);
+                            GRVFIL.SalesPerc = Math.Round((GRVFIL.TotalOutCost - GRVFIL.TotalCostToRemove) / GRVFIL.GRVAmount * 100.0, 1) > 0 ? Math.Round((GRVFIL.TotalOutCost - GRVFIL.TotalCostToRemove) / GRVFIL.GRVAmount * 100.0, 1) : 0;
                             item.FilterItems.Add(GRVFIL);
                             // Detail lines are attached only on request; the group totals above
                             // are set either way.
@@ -481,7 +481,7 @@ namespace MiraLin
                         // The overall percentage comes from amounts summed across all groups, not
                         // from an average of the group percentages, so a larger group weighs more;
                         // a negative result becomes 0.
-                        item.TotalSalesPerc = Math.Round((_TotalOutCost - _TotalCostToRemove) / _TotalGRVAmount * 100.0, 1) < 0 ? 0 : Math.Round((_TotalOutCost - _TotalCostToRemove) / _TotalGRVAmount * 100.0, 1);
+                        item.TotalSalesPerc = Math.Round((_TotalOutCost - _TotalCostToRemove) / _TotalGRVAmount * 100.0, 1) > 0 ? Math.Round((_TotalOutCost - _TotalCostToRemove) / _TotalGRVAmount * 100.0, 1) : 0;
                     }
                     catch (Exception)
                     {

@@ -87,9 +87,10 @@ namespace MiraLin.Tests
             UpdateInventoryIsAlias("ITM2", 0);
             Assert.Equal("ITM1", GetAliasItemList("*", "*", "*", "*").Single().PartNumber);
             Assert.Empty(GetAliasItemListNoWareHouse("*", "*", "*", "*"));
-            // An item without an on-hand figure throws inside the list, which then comes back empty.
+            // An item without an on-hand figure is listed with 0.
             Db.Exec("UPDATE Inventory SET LotSize = 1, OnHandQty = NULL WHERE PartNumber = 'ITM2'");
-            Assert.Empty(GetAliasItemListNoWareHouse("*", "*", "*", "*"));
+            Assert.Equal("ITM2:0", GetAliasItemList("*", "hats", "*", "*").Select(x => $"{x.PartNumber}:{x.CurrentOHQty}").Single());
+            Assert.Equal("ITM2:0", GetAliasItemListNoWareHouse("*", "*", "*", "*").Select(x => $"{x.PartNumber}:{x.CurrentOHQty}").Single());
         }
 
         [Fact]

@@ -87,9 +87,10 @@ namespace MiraLin.Tests
             UpdateInventoryIsAlias("ITM2", 0);
             Assert.Equal("ITM1", GetAliasItemList("*", "*", "*", "*").Single().PartNumber);
             Assert.Empty(GetAliasItemListNoWareHouse("*", "*", "*", "*"));
-            // An item without an on-hand figure throws inside the list, which then comes back empty.
+            // An item without an on-hand figure is listed with 0.
             Db.Exec("UPDATE Inventory SET LotSize = 1, OnHandQty = NULL WHERE PartNumber = 'ITM2'");
-            Assert.Empty(GetAliasItemListNoWareHouse("*", "*", "*", "*"));
+            Assert.Equal("ITM2:0", GetAliasItemList("*", "hats", "*", "*").Select(x => $"{x.PartNumber}:{x.CurrentOHQty}").Single());
+            Assert.Equal("ITM2:0", GetAliasItemListNoWareHouse("*", "*", "*", "*").Select(x => $"{x.PartNumber}:{x.CurrentOHQty}").Single());
         }
 
         [Fact]
@@ -180,6 +181,8 @@ namespace MiraLin.Tests
             // WH1 rows go to a new WH3, then WH3 rows are added to the existing WH2 rows.
             RemoveAliasesFromWarehouse("ITM1", "WH1", "WH3");
             RemoveAliasesFromWarehouse("ITM1", "WH3", "WH2");
+            // A move into the same warehouse leaves the stock where it is.
+            RemoveAliasesFromWarehouse("ITM1", "WH2", " WH2");
             Assert.Equal("WH2:5/1", Wh("ITM1-R"));
             Assert.Equal("WH2:3/0", Wh("ITM1-B"));
             var audit = Audit().Split('|').Select(x => x.Trim()).ToList();

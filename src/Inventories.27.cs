@@ -158,10 +158,10 @@ namespace MiraLin
                         
                         double QtySold = 0;
 
-                        // S runs from 0 to Months - 2, which is eleven passes, each covering one
-                        // calendar month and moving forward. The last pass covers the month before
-                        // the current one.
-                        for (int S = 0; S < Months - 1; S++)
+                        // S runs from 0 to Months - 1, which is twelve passes, each covering one
+                        // calendar month and moving forward. The last pass covers the current
+                        // month.
+                        for (int S = 0; S < Months; S++)
                         {
                             
                             NowDate = clsGeneral.GetTheLastDayOfMonth(StartDate);

@@ -291,11 +291,11 @@ namespace MiraLin
                     {
                         string ohqtydiff = string.Empty;
                         string consohqtydiff = string.Empty;
-                        // A row is written only when both the own-stock and consignment
-                        // differences, rounded to 2 decimals, are non-zero. For example, expected
-                        // 10 against current 7.004 rounds to 3, but if the consignment figures
-                        // match exactly the row is left out.
-                        if(Math.Abs(Math.Round(item.ExpectedOHQty - item.CurrentOHQty, 2)) > 0 && Math.Abs(Math.Round(item.ExpectedConsOHQty - item.CurrentConsOHQty, 2)) > 0)
+                        // A row is written when the own-stock or the consignment difference,
+                        // rounded to 2 decimals, is non-zero. For example, expected 10 against
+                        // current 7.004 rounds to 3, and the row is written even if the
+                        // consignment figures match exactly.
+                        if(Math.Abs(Math.Round(item.ExpectedOHQty - item.CurrentOHQty, 2)) > 0 || Math.Abs(Math.Round(item.ExpectedConsOHQty - item.CurrentConsOHQty, 2)) > 0)
                         {
                             ohqtydiff = Math.Round(item.ExpectedOHQty - item.CurrentOHQty, 2).ToString();
                             consohqtydiff = Math.Round(item.ExpectedConsOHQty - item.CurrentConsOHQty, 2).ToString();

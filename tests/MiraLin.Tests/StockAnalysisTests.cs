@@ -148,7 +148,7 @@ namespace MiraLin.Tests
         }
 
         [Fact]
-        public void ReorderStatisticsFromTheLastElevenMonths()
+        public void ReorderStatisticsFromTheLastTwelveMonths()
         {
             var first = clsGeneral.GetFirstDayOfMonth(DateTime.Now.AddMonths(1).AddYears(-1)).AddDays(14);
             Item("R1", 9, 3, "G", true);
@@ -167,6 +167,10 @@ namespace MiraLin.Tests
             Assert.Equal(new[] { 7.1, 2, 7, 21, 9, 12 }, r);
             // The alias sold 7 in the second month; the empty first month becomes 0.7 * 1.01 -> 1, lead demand 8.
             Assert.Equal(new[] { 4.2, 1, 2, 8, 4, 4 }, Inv.ProcessInventoryStats("R1", "ALIAS", true));
+            // This month counts too: 96 sold today make the average month (20 + 96) / 12 -> 10.
+            Invoice("I4", "R1", 96, 0, DateTime.Now);
+            db.SubmitChanges();
+            Assert.Equal(10, Inv.ProcessInventoryStats("R1", "NA", false)[1]);
         }
 
         [Fact]
@@ -197,6 +201,7 @@ namespace MiraLin.Tests
             Item("W2", 7, 5);
             Item("W3", 5, 1);
             Item("W4", 5, 1);
+            Item("W5", 2, 0);
             foreach (var p in new[] { "W1", "W2" })
             {
                 Grv(p + "a", p, 10, false, D);
@@ -207,11 +212,12 @@ namespace MiraLin.Tests
             db.ExecuteCommand("UPDATE Inventory SET LastReceivedCost = NULL WHERE PartNumber = 'W4'");
 
             // W1 expects 7 own and 5 consignment against 4 and 2; W2 matches; W3 expects nothing against 5 and 1;
-            // W4 has no cost and is left out.
+            // W4 has no cost and is left out; W5 expects nothing against 2 own and no consignment.
             var lines = ReadAndDelete(Inv.WholeSystemAnalyze(false));
-            Assert.Equal(3, lines.Length);
+            Assert.Equal(4, lines.Length);
             Assert.Equal("W3,W3 desc,BW3,5,0,0,0,0,0,0,-5,2,0,1,0,0,0,0,0,0,-1", lines[1]);
             Assert.Equal("W1,W1 desc,BW1,4,10,0,3,0,0,7,3,2,14,2,5,0,0,0,0,5,3", lines[2]);
+            Assert.Equal("W5,W5 desc,BW5,2,0,0,0,0,0,0,-2,2,0,0,0,0,0,0,0,0,0", lines[3]);
             // With aliases, each alias of the lot-size items is a row of its own (3 and 1 held, none expected).
             LotItems();
             Assert.Equal(16, ReadAndDelete(Inv.WholeSystemAnalyze(true)).Count(x => x.StartsWith("LOT") && x.EndsWith(",-1")));

@@ -184,9 +184,8 @@ namespace MiraLin
             {
                 foreach (var item in records)
                 {
-                    // Adds the item's credit total across all GRVs to this row's own transfer and
-                    // sales quantities.
-                    var outwardsTotal = item.TotalCCVQty + item.IBTQty + item.SalesQty;
+                    // Adds this row's own credit, transfer and sales quantities.
+                    var outwardsTotal = item.CCVQty + item.IBTQty + item.SalesQty;
                     // Keeps the outward quantity between 0 and this row's GRVQty. With GRVQty 10,
                     // outwards of 14 gives 10 and a remainder of 0. Outwards of 4 gives a
                     // remainder of 6, costing 6 × Cost. A negative sum gives 0, leaving the whole

@@ -174,7 +174,7 @@ namespace MiraLin
             MelvinixDataContext fDB = new MelvinixDataContext();
 
             // Before listing, fills an empty LastReceivedDate from LastSellingDate on every
-            // inventory row; the detail lists later read LastReceivedDate through .Value.
+            // inventory row; the detail lists show 1 Jan 2000 where both are empty.
             fDB.ExecuteCommand("UPDATE Inventory set LastReceivedDate = LastSellingDate WHERE LastReceivedDate IS NULL");
 
             // Distinct over a one-property projection becomes SELECT DISTINCT on Barcode in SQL.
@@ -209,7 +209,7 @@ namespace MiraLin
                     ID = inv.ID,
                     IsInMaster = (clsDashBoard.IsMasterInventoryEnabled()) ? clsDashBoard.IsItemInMaster(inv.PartNumber) : false,
                     LastAction = inv.LastActionDate,
-                    LastReceived = (inv.LastReceivedDate.Value),
+                    LastReceived = (inv.LastReceivedDate != null) ? inv.LastReceivedDate.Value : new DateTime(2000, 1, 1),
                     LastReceivedCost = (double)inv.LastReceivedCost.Value,
                     LastSelling = (inv.LastSellingDate != null) ? inv.LastSellingDate.Value : new DateTime(2000, 1, 1),
                     OnHandQty = (double)inv.OnHandQty.Value,
@@ -290,9 +290,9 @@ namespace MiraLin
                     ID = inv.ID,
                     IsInMaster = (clsDashBoard.IsMasterInventoryEnabled()) ? clsDashBoard.IsItemInMaster(inv.PartNumber) : false,
                     LastAction = inv.LastActionDate,
-                    LastReceived = (inv.LastReceivedDate.Value),
+                    LastReceived = (inv.LastReceivedDate != null) ? inv.LastReceivedDate.Value : new DateTime(2000, 1, 1),
                     LastReceivedCost = (double)inv.LastReceivedCost.Value,
-                    LastSelling = inv.LastSellingDate.Value,
+                    LastSelling = (inv.LastSellingDate != null) ? inv.LastSellingDate.Value : new DateTime(2000, 1, 1),
                     OnHandQty = (double)inv.OnHandQty.Value,
                     OnOrderQty = (double)inv.OnOrderQty.Value,
                     PartNumber = inv.PartNumber,

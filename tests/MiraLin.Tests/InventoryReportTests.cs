@@ -243,6 +243,11 @@ namespace MiraLin.Tests
             var noIbt = GetGRVExportReport(data, true, false).First(x => x.ItemCode == "P1");
             Assert.Equal((0.0, 0.0, 0.0), (noIbt.IBTQty, noIbt.TotalOut, noIbt.TotalReturnCost));
             Assert.Empty(GetGRVExportReport(new System.Collections.Generic.List<GRVFilterItem>(), false, true));
+            // A credit of P1 after G2 counts once per GRV row: G2 sends back 1 and sells 2 of its 5, leaving 2 at 12.00.
+            Add(new CCVHeader { CCVNumber = "C2", CCVDate = D(2, 20), Processed = true, SupplierNumber = "S1" },
+                new CCVLine { CCVNumber = "C2", PartNumber = "P1", AliasItemcode = "NA", Quantity = 1, UnitPrice = 10 });
+            var g2 = GetGRVExportReportO(GetGRVFilterData(D(1, 1), D(1, 1), false, true, null, true, GRVFilterOptions.All, false), false, true).Single(x => x.GRVNumber == "G2");
+            Assert.Equal((3.0, 24.0), (g2.TotalOut, g2.TotalReturnCost));
 
             // An item never sold or moved: ten years back, or MinValue from the single lookups.
             var none = GetItemActivityDates("P2", "RED");
@@ -328,6 +333,13 @@ namespace MiraLin.Tests
 
             var nm = GetAliasesNoMaster().Single();
             Assert.Equal(("P9", "P9-B", "AB", "Blue", "XL"), (nm.Itemcode, nm.Alias, nm.AliasBarcode, nm.Colour, nm.Size));
+
+            // Rows never received nor sold show 1 Jan 2000 for both dates.
+            Add(Item("P6", 0, "B6"), Item("P6", 0, "B6"));
+            var y2k = new DateTime(2000, 1, 1);
+            Assert.Equal(new[] { "P4", "P6" }, GetDuplicateICList().Select(x => x.Itemcode));
+            Assert.Equal(new[] { (y2k, y2k), (y2k, y2k) }, GetItemcodeInventoryList("P6").Select(x => (x.LastReceived, x.LastSelling)));
+            Assert.Equal(new[] { y2k, y2k }, GetBarcodeInventoryList("B6").Select(x => x.LastReceived));
         }
 
         [Fact]

@@ -185,19 +185,17 @@ namespace MiraLin
                                                 del.PartNumber = Invent.PartNumber;
                                                 del.Desc = Invent.Description;
                                                 del.Barcode = Invent.Barcode;
-                                                // Calling .Value on the nullable on-hand, cost,
-                                                // price and LotSize columns throws
-                                                // InvalidOperationException when that column is
-                                                // null.
-                                                del.OH = (double)Invent.OnHandQty.Value;
+                                                // A null on-hand, cost or price counts as 0, and
+                                                // a null LotSize as false.
+                                                del.OH = (double)(Invent.OnHandQty ?? 0);
                                                 del.ConsOH = Invent.ConsOHQty;
-                                                del.Cost = (double)Invent.LastReceivedCost.Value;
-                                                del.Selling = (double)Invent.UnitPrice.Value;
+                                                del.Cost = (double)(Invent.LastReceivedCost ?? 0);
+                                                del.Selling = (double)(Invent.UnitPrice ?? 0);
                                                 del.InvGroup = Invent.InventoryGroup;
                                                 del.InvType = Invent.InventoryType;
                                                 del.CreateDate = Invent.DateFromWeb;
                                                 del.LastActionDate = Invent.LastActionDate;
-                                                del.IsAlias = Invent.LotSize.Value;
+                                                del.IsAlias = Invent.LotSize ?? false;
                                                 retVal.Add(del);
                                             }
                                         }
@@ -268,15 +266,15 @@ namespace MiraLin
                         PartNumber = item.PartNumber,
                         Desc = item.Description,
                         Barcode = item.Barcode,
-                        OH = (double)item.OnHandQty.Value,
+                        OH = (double)(item.OnHandQty ?? 0),
                         ConsOH = item.ConsOHQty,
-                        Cost = (double)item.LastReceivedCost.Value,
-                        Selling = (double)item.UnitPrice.Value,
+                        Cost = (double)(item.LastReceivedCost ?? 0),
+                        Selling = (double)(item.UnitPrice ?? 0),
                         InvGroup = item.InventoryGroup,
                         InvType = item.InventoryType,
                         CreateDate = item.DateFromWeb,
                         LastActionDate = item.LastActionDate,
-                        IsAlias = item.LotSize.Value
+                        IsAlias = item.LotSize ?? false
                     })
                     .ToList();
             }

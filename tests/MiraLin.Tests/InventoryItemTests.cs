@@ -64,6 +64,11 @@ namespace MiraLin.Tests
             // The old check knows no stock-take tables, so A2 still counts as unused there.
             Assert.Equal(new[] { "A1", "A2" }, GetCanDeleteInventoryOLD("tools", "SAW", "acme").Select(x => x.PartNumber).OrderBy(p => p));
             Assert.Equal(new[] { "A1", "B1" }, GetCanDeleteInventory("*", "", "*").Select(x => x.PartNumber).OrderBy(p => p));
+            // An unused item with no on-hand, cost, price or lot-size figure lists them as 0 and false.
+            Db.Exec("INSERT INTO Inventory (PartNumber, InventoryGroup) VALUES ('N1', 'NONE')");
+            var n = GetCanDeleteInventory("none", "*", "").Single();
+            Assert.Equal(new object[] { "N1", 0.0, 0.0, 0.0, false }, new object[] { n.PartNumber, n.OH, n.Cost, n.Selling, n.IsAlias });
+            Assert.Equal("N1", GetCanDeleteInventoryOLD("none", "*", "").Single().PartNumber);
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace MiraLin
         {
             try
             {
-                var db = new MelvinixDataContext();
+                using var db = new MelvinixDataContext();
                
                 // The query keeps only closed, uncancelled invoices. Taking the first by
                 // ClosedDate descending gives the latest sale date, or null when none match.

@@ -369,12 +369,12 @@ namespace MiraLin
             {
                 using (MelvinixDataContext T = new MelvinixDataContext())
                 {
-                    // This check opens a separate context, so the row is loaded again through T so
-                    // that T tracks the change it submits.
-                    if (IsInvVarCostTable(PartNumber, (decimal)ActualCost))
+                    // The row is looked up through T with the exact cost, so that T tracks the
+                    // change it submits.
+                    InventoryVarCost I = T.InventoryVarCosts.Where(x => x.PartNumber.ToUpper().Trim() == PartNumber.ToUpper().Trim() && x.ActualCost == ActualCost).FirstOrDefault();
+                    if (I != null)
                     {
-                        InventoryVarCost I = new InventoryVarCost();
-                        T.InventoryVarCosts.Where(x => x.PartNumber.ToUpper().Trim() == PartNumber.ToUpper().Trim() && x.ActualCost == ActualCost).FirstOrDefault().Quantity += Quantity;
+                        I.Quantity += Quantity;
 
                     }
                     else

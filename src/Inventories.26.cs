@@ -129,7 +129,7 @@ namespace MiraLin
                             }
                         }
                     }
-                    catch { }
+                    catch { throw; }
                 }
             }
         }

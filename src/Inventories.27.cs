@@ -4,9 +4,10 @@
  * writes the open purchase-order balance back to the Inventory table. It then totals each month's
  * invoiced quantity plus transfers less credits, passes those months through CalcLeadTimeDemand,
  * and hands them on to GetStats. GetStats returns a six-slot array that the caller reads by index,
- * so both methods must agree on the slot order. Errors in the calculation are swallowed and leave
- * zeros in the returned array, and DateTimeSpan splits the gap between two moments into calendar
- * years, months, days and time.
+ * so both methods must agree on the slot order. Errors in ProcessInventoryStats pass to the caller,
+ * except a timeout, which leaves zeros in the returned array; errors inside GetStats leave zeros in
+ * its array. DateTimeSpan splits the gap between two moments into calendar years, months, days and
+ * time.
  */
 using System;
 using System.Collections.Generic;
@@ -36,8 +37,8 @@ namespace MiraLin
         public static double[] ProcessInventoryStats(string Itemcode, string Alias, bool IsAlias)
         {
             
-            // Stays all zeros if the calculation throws before GetStats replaces it with its own
-            // array.
+            // Stays all zeros if a timeout ends the calculation before GetStats replaces it with
+            // its own array.
             double[] Results= new double[6];
             int Months = 12;
             var EndDate = System.DateTime.Now;
@@ -137,10 +138,9 @@ namespace MiraLin
                     }
 
                     // Any failure from here on, including one rethrown by UpdateOnOrderQty, is
-                    // swallowed so the method still returns Results. The first step replaces the
-                    // on-order value set above with the open purchase-order balance, which
-                    // UpdateOnOrderQty also writes to the Inventory row through its own data
-                    // context.
+                    // passed on to the caller. The first step replaces the on-order value set
+                    // above with the open purchase-order balance, which UpdateOnOrderQty also
+                    // writes to the Inventory row through its own data context.
                     try
                     {
                         //==================== Update Order Qty ==================//
@@ -309,7 +309,7 @@ namespace MiraLin
                     }
                     catch (Exception ex)
                     {
-                        
+                        throw;
                     }
                 }
                 catch (System.TimeoutException ex)

@@ -453,10 +453,10 @@ namespace MiraLin
                         writer.WriteLine($"{item.ItemCode},{item.OwnOHQty},{item.ConsGRVQty},{item.ConsInvQty},{item.ConsCreditQty},{item.ConsOHQty},{item.ExpectedConsOHQty},{item.Cost},{item.VarCost}");
                     }
                     Console.WriteLine($"Results are in csv file '{filename}'");
-                    // Starts Explorer on the same fixed path the file was written to.
-                    System.Diagnostics.Process.Start("explorer", @"C:\temp\consignments_analyze.csv");
                     
                 }
+                // Starts Explorer on the same fixed path, once the file is written and closed.
+                System.Diagnostics.Process.Start("explorer", @"C:\temp\consignments_analyze.csv");
 
                 return filename;
             }
@@ -574,7 +574,7 @@ namespace MiraLin
         /// </summary>
         public static double GetMinQuantity(string PartNumber, string Period)
         {
-            SqlConnection conObj = new SqlConnection();
+            using SqlConnection conObj = new SqlConnection();
             // Running maximum of the movement quantities, starting at 0, so negative-only
             // movements leave it at 0.
             double RunningQty = 0;

@@ -188,8 +188,8 @@ namespace MiraLin
         public static List<GRVFilterItem> GetGRVFilterData(DateTime FromDate, DateTime ToDate, bool ByDate, bool AllSuppliers, string Suppliernumber, bool ShowDetail, GRVFilterOptions grvFilterOption, bool ByInvoiceDate)
         {
             // This one context serves the supplier, header and line queries and the whole
-            // calculation loop below.
-            MelvinixDataContext FC = new MelvinixDataContext();
+            // calculation loop below, and is disposed when the method returns.
+            using MelvinixDataContext FC = new MelvinixDataContext();
             List<GRVFilterItem> GRVs = new List<GRVFilterItem>();
             List<GRVFilterItem> GRVs1 = new List<GRVFilterItem>();
 

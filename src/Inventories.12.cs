@@ -81,19 +81,20 @@ namespace MiraLin
                              select new ItemAnalysis
                              {
                                  // Consignment is true whenever ConsQty is non-zero (ConsQty 2
-                                 // gives true, 0 gives false). Qty1 holds the line quantity, Qty2
-                                 // the invoiced quantity and Qty3 the consignment quantity.
+                                 // gives true, 0 or null gives false). Qty1 holds the line
+                                 // quantity, Qty2 the invoiced quantity and Qty3 the consignment
+                                 // quantity, 0 when none is stored.
                                  TransType = "INV",
                                  TransDate = (DateTime)B.ClosedDate,
                                  TransNo = T.InvoiceNumber,
                                  CustSuppNo = B.CustomerNumber,
-                                 Consignment = (double)T.ConsQty == 0 ? false : true,
+                                 Consignment = (T.ConsQty ?? 0) == 0 ? false : true,
                                  PartNumber = T.PartNumber,
                                  Description = T.Description,
                                  Division = T.Warehouse.Trim(),
                                  Qty1 = (double)T.Quantity,
                                  Qty2 = (double)T.InvQty,
-                                 Qty3 = (double)T.ConsQty,
+                                 Qty3 = T.ConsQty ?? 0,
                                  OHQty = 0,
                                  ConsOHQty = 0
                              }).ToList();

@@ -45,7 +45,7 @@ namespace MiraLin
                                  Division = T.Warehouse.Trim(),
                                  Qty1 = (double)T.Quantity,
                                  Qty2 = (double)T.InvQty,
-                                 Qty3 = (double)T.ConsQty,
+                                 Qty3 = T.ConsQty ?? 0,
                                  OHQty = 0,
                                  ConsOHQty = 0,
 
@@ -77,7 +77,7 @@ namespace MiraLin
                                  Division = T.Warehouse.Trim(),
                                  Qty1 = (double)T.Quantity,
                                  Qty2 = (double)T.InvQty,
-                                 Qty3 = (double)T.ConsQty,
+                                 Qty3 = T.ConsQty ?? 0,
                                  OHQty = 0,
                                  ConsOHQty = 0,
 

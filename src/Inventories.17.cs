@@ -4,9 +4,8 @@
  * are put in one list sorted by TransDate. The list is walked once, and each row is stamped with a
  * normal balance (OHQty) and a consignment balance (ConsOHQty). Each row's stamped values become
  * the opening balance for the next row, so the sort order decides every figure. The ungrouped
- * variant reads IBT quantities differently, adds defaults for unknown adjustment descriptions and
- * handles ASS ADJ rows. FormatADJDates separately rewrites every stored InventoryTransaction date
- * as a short date.
+ * variant keeps the same balance rules. FormatADJDates separately rewrites every stored
+ * InventoryTransaction date as a short date.
  */
 using MiraLin;
 using MelvinixDataLib;
@@ -192,8 +191,7 @@ namespace MiraLin
                                 case "STOCK ADJUSTMENT":
                                     // String matching is exact and case-sensitive, so "adjust" and
                                     // "ADJUST" take different paths. A description not listed
-                                    // keeps the fetched values, because this switch has no
-                                    // default.
+                                    // sets the normal balance to Qty1.
                                     switch (ia.Description)
                                     {
                                         case "ADJ":
@@ -272,6 +270,10 @@ namespace MiraLin
                                             ia.OHQty = ia.Qty1;
                                             ia.ConsOHQty = ConsQty;
                                             break;
+                                        default:
+                                            ia.OHQty = ia.Qty1;
+                                            ia.ConsOHQty = ConsQty;
+                                            break;
                                     }
                                     break;
                                 // Stocktake rows mix absolute counts with deltas, depending on
@@ -320,6 +322,10 @@ namespace MiraLin
                                             ia.OHQty = ia.Qty1;
                                             ia.ConsOHQty = ConsQty;
                                             break;
+                                        default:
+                                            ia.OHQty = ia.Qty1;
+                                            ia.ConsOHQty = ConsQty;
+                                            break;
                                     }
                                     break;
                                 case "STOCK TRANSFER":
@@ -338,6 +344,23 @@ namespace MiraLin
                                         // only.
                                         ia.OHQty = Normalqty - ia.Qty1;
                                         ia.ConsOHQty = ConsQty;
+                                    }
+                                    break;
+                                case "ASS ADJ":
+                                    switch (ia.Description)
+                                    {
+                                        case "Invoice Ass Item":
+                                            ia.OHQty = Normalqty - ia.Qty1;
+                                            ia.ConsOHQty = ConsQty;
+                                            break;
+                                        case "Credit Ass Item":
+                                            ia.OHQty = Normalqty + ia.Qty1;
+                                            ia.ConsOHQty = ConsQty;
+                                            break;
+                                        default:
+                                            ia.OHQty = ia.Qty1;
+                                            ia.ConsOHQty = ConsQty;
+                                            break;
                                     }
                                     break;
                             }
@@ -449,8 +472,9 @@ namespace MiraLin
                         ia.ConsOHQty = ConsQty - conq;
                         break;
 
-                    // Here an IBT uses Qty2 as the consignment quantity and Qty1 as the extra
-                    // normal quantity. Example: ConsQty 2, Qty2 5, Qty1 1 gives conqt 2 and
+                    // The IBT split is the same as in the grouped version: Qty3 is drawn from
+                    // consignment up to ConsQty, and the shortfall plus a positive Qty2 comes
+                    // from normal stock. Example: ConsQty 2, Qty3 5, Qty2 1 gives conqt 2 and
                     // freevar 3 + 1 = 4, so consignment ends at 0.
                     case "IBT":
                         double conqt = 0;
@@ -458,18 +482,18 @@ namespace MiraLin
                         if (ia.Consignment)
                         {
                             conqt = 0;
-                            if (ConsQty >= ia.Qty2)
-                                conqt = ia.Qty2;
+                            if (ConsQty >= ia.Qty3)
+                                conqt = ia.Qty3;
                             else
                             {
-                                if (ConsQty < ia.Qty2)
+                                if (ConsQty < ia.Qty3)
                                 {
                                     conqt = ConsQty;
-                                    freevar = ia.Qty2 - ConsQty;
+                                    freevar = ia.Qty3 - ConsQty;
                                 }
                             }
-                            if (ia.Qty1 > 0)
-                                freevar = freevar + ia.Qty1;
+                            if (ia.Qty2 > 0)
+                                freevar = freevar + ia.Qty2;
                         }
                         else
                         {
@@ -503,8 +527,7 @@ namespace MiraLin
                             switch (ia.TransNo)
                             {
 
-                                // The description cases match the grouped version, but here a
-                                // default exists.
+                                // The description cases match the grouped version.
                                 case "STOCK ADJUSTMENT":
                                     switch (ia.Description)
                                     {
@@ -624,8 +647,6 @@ namespace MiraLin
                                             break;
                                     }
                                     break;
-                                // ASS ADJ rows exist only in the ungrouped calculation, so the
-                                // grouped version leaves them at their fetched values.
                                 case "ASS ADJ":
                                     switch (ia.Description)
                                     {

@@ -583,9 +583,9 @@ namespace MiraLin
                             }
                             else
                             {
-                                // Only the STOCK ADJUSTMENT and STOCKTAKE TransNo values are
-                                // routed here; any other value falls to the default and keeps the
-                                // row's existing balances.
+                                // The STOCK ADJUSTMENT, STOCKTAKE, STOCK TRANSFER and ASS ADJ
+                                // TransNo values are routed here; any other value falls to the
+                                // default and keeps the row's existing balances.
                                 switch (x.TransNo)
                                 {
                                     case "STOCK ADJUSTMENT":
@@ -705,6 +705,39 @@ namespace MiraLin
                                                 x.ConsOHQty = qtyCons;
                                                 break;
 
+                                            default:
+                                                x.OHQty = x.Qty1;
+                                                x.ConsOHQty = qtyCons;
+                                                break;
+                                        }
+                                        #endregion
+                                        break;
+                                    case "STOCK TRANSFER":
+                                        #region Switch STOCK TRANSFER
+                                        if (x.Description.StartsWith("Transfer from"))
+                                        {
+                                            x.OHQty = qty + x.Qty1;
+                                            x.ConsOHQty = qtyCons;
+                                        }
+                                        else if (x.Description.StartsWith("Transfer to"))
+                                        {
+                                            x.OHQty = qty - x.Qty1;
+                                            x.ConsOHQty = qtyCons;
+                                        }
+                                        #endregion
+                                        break;
+                                    case "ASS ADJ":
+                                        #region Switch ASS ADJ
+                                        switch (x.Description)
+                                        {
+                                            case "Invoice Ass Item":
+                                                x.OHQty = qty - x.Qty1;
+                                                x.ConsOHQty = qtyCons;
+                                                break;
+                                            case "Credit Ass Item":
+                                                x.OHQty = qty + x.Qty1;
+                                                x.ConsOHQty = qtyCons;
+                                                break;
                                             default:
                                                 x.OHQty = x.Qty1;
                                                 x.ConsOHQty = qtyCons;

@@ -116,6 +116,11 @@ namespace MiraLin.Tests
             Assert.Equal(new[] { "True 3 1 2", "False 1 1 0" }, inv.OrderBy(x => x.TransNo).Select(x => $"{x.Consignment} {x.Qty1} {x.Qty2} {x.Qty3}"));
             Assert.Equal("I1", Nos(Inventories.GetItemInvoiceAnalysis("P1", "A", from)));
             Assert.Equal("I1,I2", Nos(Inventories.GetItemInvoiceAnalysisNonAlias("P1", from)));
+            // A line with no consignment quantity stored is an ordinary sale.
+            Inv("I4", 6, "P3", 2, 2, 0, alias: "A");
+            Db.Exec("UPDATE InvoiceLine SET ConsQty = NULL WHERE InvoiceNumber = 'I4'");
+            foreach (var l in new[] { Inventories.GetItemInvoiceAnalysis("P3", from), Inventories.GetItemInvoiceAnalysis("P3", "A", from), Inventories.GetItemInvoiceAnalysisNonAlias("P3", from) })
+                Assert.Equal("False 2 2 0", $"{l.Single().Consignment} {l.Single().Qty1} {l.Single().Qty2} {l.Single().Qty3}");
 
             Assert.Equal("R1,R2", Nos(Inventories.GetItemCreditAnalysis("P1", from)));
             Assert.Equal("R2", Nos(Inventories.GetItemCreditAnalysis("P1", "B", from)));
@@ -196,6 +201,7 @@ namespace MiraLin.Tests
             Assert.Equal(expected, Rows(Inventories.GetItemAnalysis("P1", D(1))));
             Assert.Equal(expected, Rows(Inventories.GetItemAnalysis("P1", "NA", D(1))));
             Assert.Equal(expected, Rows(Inventories.GetItemAnalysisNonAlias("P1", D(1))));
+            Assert.Equal(expected, Rows(Inventories.GetItemAnalysisUnGrouped("P1", "NA", D(1))));
         }
 
         [Fact]
@@ -226,8 +232,13 @@ namespace MiraLin.Tests
             Grv("G2", 2, false, "P1", 4, wh: "W2");
             Inv("I1", 3, "P1", 3, 3, 0);
             Ibt("B1", 4, "P1", 1, 0, wh: "W2");
-            Assert.Equal("GRV 10 0,GRV 4 0,INV 7 0,IBT 3 0", Rows(Inventories.GetItemAnalysisNonAlias("P1", D(1))));
-            Assert.Equal("GRV 10 0,GRV 14 0,INV 11 0,IBT 10 0", Rows(Inventories.GetItemAnalysis("P1", D(1))));
+            Adj("P1", "2024-01-05", "STOCK TRANSFER", "Transfer to W2", 2);
+            Adj("P1", "2024-01-06", "ASS ADJ", "Invoice Ass Item", 1);
+            Adj("P1", "2024-01-07", "STOCK ADJUSTMENT", "odd reason", 6);
+            Assert.Equal("GRV 10 0,GRV 4 0,INV 7 0,IBT 3 0,ADJ 5 0,ADJ 4 0,ADJ 6 0", Rows(Inventories.GetItemAnalysisNonAlias("P1", D(1))));
+            var all = "GRV 10 0,GRV 14 0,INV 11 0,IBT 10 0,ADJ 8 0,ADJ 7 0,ADJ 6 0";
+            Assert.Equal(all, Rows(Inventories.GetItemAnalysis("P1", D(1))));
+            Assert.Equal(all, Rows(Inventories.GetItemAnalysis("P1", "NA", D(1))));
         }
 
         [Fact]

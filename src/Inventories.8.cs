@@ -86,6 +86,9 @@ namespace MiraLin
                                Units = TG.Key.Units
                            }
                            ).FirstOrDefault();
+                // An item with no such movement since FromDate has no row to fill in.
+                if (ConsAdj == null)
+                    return null;
 
                 // The two calls differ only in their last argument: false gives the own-stock
                 // totals and true gives the consignment totals. Each call returns the array that

@@ -121,13 +121,14 @@ namespace MiraLin
                                 ConsOHQty = inv.ConsOHQty,
                                 ExpectedConsOHQty = c.GRVQty - c.INVQty - c.CredQty < 0 ? 0.0 : c.GRVQty - c.INVQty - c.CredQty,
                                 Cost = c.Cost,
-                                VarCost = inv.ConsOHQty != c.GRVQty - c.INVQty - c.CredQty ? c.Cost * (c.GRVQty - c.INVQty - c.CredQty) : 0.0
+                                VarCost = inv.ConsOHQty != c.GRVQty - c.INVQty - c.CredQty ? c.Cost * (c.GRVQty - c.INVQty - c.CredQty - inv.ConsOHQty) : 0.0
                             };
                         })
                         .ToList();
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
                 // Returned inside the using block, after every query on the context has already
                 // been run to a list.

@@ -99,13 +99,18 @@ namespace MiraLin.Tests
 
             var one = Inv.GetSupplierConsAdjItem("S1", D, D.AddDays(60), "P1");
             Assert.Equal(new object[] { 10d, 2d, 1d, 5d, 2d, 4d }, new object[] { one.ConsGRVQty, one.ConsInvQty, one.ConsCreditQty, one.InvoiceQty, one.AfterOwn, one.AfterCons });
+            Assert.Null(Inv.GetSupplierConsAdjItem("NOBODY", D, D, "P1"));
 
-            // No date limit: GRV 3 + 7 + 5 = 15, less 2 invoiced and 1 credited, expects 12 against 6 on hand.
+            // No date limit: GRV 3 + 7 + 5 = 15, less 2 invoiced and 1 credited, expects 12 against 6 on hand: 6 short at 2.5.
             var ana = Inv.AnalizeConsigment("S1").Single();
-            Assert.Equal(new[] { 15d, 2d, 1d, 12d, 2.5, 30d }, new[] { ana.ConsGRVQty, ana.ConsInvQty, ana.ConsCreditQty, ana.ExpectedConsOHQty, ana.Cost, ana.VarCost });
+            Assert.Equal(new[] { 15d, 2d, 1d, 12d, 2.5, 15d }, new[] { ana.ConsGRVQty, ana.ConsInvQty, ana.ConsCreditQty, ana.ExpectedConsOHQty, ana.Cost, ana.VarCost });
 
             Assert.Empty(Inv.GetSupplierConsAdj("NOBODY", D, D));
             Assert.Empty(Inv.AnalizeConsigment("NOBODY"));
+            // A second row for P1 makes its lookup fail, and the failure reaches the caller.
+            Item("P1", 4, 6);
+            db.SubmitChanges();
+            Assert.Throws<ArgumentException>(() => Inv.AnalizeConsigment("S1"));
         }
 
         [Fact]

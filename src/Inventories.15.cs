@@ -66,9 +66,8 @@ namespace MiraLin
 
             using (MelvinixDataContext dbe = new MelvinixDataContext())
             {
-                // Any failure in the updates, the roll-up or the query leaves Results empty,
-                // because it is assigned only after ToList completes; changes already submitted by
-                // the roll-up stay in the database.
+                // Any failure in the updates, the roll-up or the query reaches the caller; changes
+                // already submitted by the roll-up stay in the database.
                 try
                 {
                     // These updates cover the whole table, not just this part, so the later
@@ -112,6 +111,7 @@ namespace MiraLin
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 

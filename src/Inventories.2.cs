@@ -31,18 +31,18 @@ namespace MiraLin
                 {
                     // The new Inventory above is discarded because this query replaces it. If no
                     // item matches, inv becomes null and setting Notes throws. The catch below
-                    // swallows that, so nothing is saved and the caller is not told.
+                    // passes that on, so the caller is told that nothing was saved.
                     inv = context.Inventories.Where(T => T.PartNumber == Partnumber).FirstOrDefault();
                     inv.Notes = Notes;
 
                     // SubmitChanges writes the Notes change tracked on the loaded entity. A
-                    // database failure here is also swallowed by the catch.
+                    // database failure here also reaches the caller.
                     context.SubmitChanges();
                 }
             }
             catch (Exception e)
             {
-                // Do nothing
+                throw;
             }
         }
 
@@ -327,12 +327,12 @@ namespace MiraLin
             try
             {
                 // GROUP BY N in the query keeps the keys unique, so ToDictionary meets no
-                // duplicates. If the query fails, the dictionary stays empty and every point below
-                // is 0.
+                // duplicates. If the query fails, the failure reaches the caller.
                 itemList = GetItemMonthlyMovement(PartNumber, firstMonth).ToDictionary(m => m.N);
             }
             catch (Exception e)
             {
+                throw;
             }
 
             List<ChartDataPoint> oList = new List<ChartDataPoint>();

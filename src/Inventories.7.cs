@@ -31,7 +31,7 @@ namespace MiraLin
             using(FeroxDataContext FX = new FeroxDataContext())
             {
                // A failing statement ends the run there; updates already run are not undone here,
-               // and the caller gets no sign of the failure.
+               // and the failure reaches the caller.
                try
                 {
                    
@@ -80,7 +80,7 @@ namespace MiraLin
                 }
                 catch (Exception)
                 {
-                    return;
+                    throw;
                 }
 
             }

@@ -3,8 +3,8 @@
  * lists that selection screens bind to. Each public static method opens its own MelvinixDataContext
  * in a using block, runs one query or command, and disposes the context before returning. No
  * connection or tracked entity is shared between calls, so the methods can be called in any order.
- * The delete and update methods send raw SQL through ExecuteCommand and discard any exception,
- * while most lookup methods let database exceptions reach the caller.
+ * The delete and update methods send raw SQL through ExecuteCommand, and like most lookup methods
+ * they let database exceptions reach the caller.
  */
 using System;
 using System.Collections.Generic;
@@ -23,8 +23,7 @@ namespace MiraLin
         /// Checks eight document and stock tables in turn for a row with this part number and
         /// returns false at the first table that holds one. FirstOrDefault on the projected
         /// PartNumber asks each table for at most one row. It returns true only when no table holds
-        /// the part. If the connection or any query throws, the exception is swallowed and the
-        /// initial true is returned.
+        /// the part. If the connection or any query throws, the exception reaches the caller.
         /// </summary>
         public static Boolean CanDeleteInventory(String PartNumber)
         {
@@ -94,16 +93,17 @@ namespace MiraLin
             }
             catch (Exception)
             {
+                throw;
             }
-            // Reached when no table matched, or after an exception was caught.
+            // Reached when no table matched.
             return bAnswer;
         }
 
 
         /// <summary>
         /// Removes every Inventory row whose PartNumber and Barcode both match, so rows with other
-        /// barcodes under the same part number stay. It does not call CanDeleteInventory, and
-        /// failures are discarded, so the caller gets no sign of whether a row was removed.
+        /// barcodes under the same part number stay. It does not call CanDeleteInventory, and a
+        /// failure reaches the caller.
         /// </summary>
         public static void DeleteFromInventoryPB(string PartNumber, string Barcode)
         {
@@ -117,12 +117,12 @@ namespace MiraLin
                 }
             }
             catch (Exception)
-            { }
+            { throw; }
         }
 
         /// <summary>
         /// Removes one InventoryWarehouse row by its integer ID, which is written into the command
-        /// text as a number. An ID with no row deletes nothing, and any exception is discarded.
+        /// text as a number. An ID with no row deletes nothing, and any exception reaches the caller.
         /// </summary>
         public static void DeleteFromInventoryWH(int ID)
         {
@@ -134,12 +134,12 @@ namespace MiraLin
                 }
             }
             catch (Exception)
-            { }
+            { throw; }
         }
 
         /// <summary>
         /// Sets the Deleted column to the given integer on every Inventory row matching both part
-        /// number and barcode, leaving the rows in place. Failures are discarded.
+        /// number and barcode, leaving the rows in place. Failures reach the caller.
         /// </summary>
         public static void UpdateInventoryDeleted(String ItemCode, String Barcode, int Deleted)
         {
@@ -154,6 +154,7 @@ namespace MiraLin
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

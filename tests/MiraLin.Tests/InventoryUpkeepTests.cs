@@ -38,7 +38,7 @@ namespace MiraLin.Tests
             WH("A1", "main", 6, 2); WH("A1", " DEPOT ", 4, 1.5); WH("A2", "JHB", 4);
 
             Inventories.UpdateInventoryNotes("A1", "Keep dry");
-            Inventories.UpdateInventoryNotes("ZZ", "lost");
+            Assert.Throws<NullReferenceException>(() => Inventories.UpdateInventoryNotes("ZZ", "lost"));
             Assert.Equal("Keep dry", Inventories.GetItemNotes("A1"));
             Assert.Null(Inventories.GetItemNotes("A2"));
             Assert.Null(Inventories.GetItemNotes("ZZ"));

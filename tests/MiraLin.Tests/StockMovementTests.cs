@@ -135,6 +135,9 @@ namespace MiraLin.Tests
             Assert.Equal("P1-A 3", string.Join(",", Inventories.GetItemAdjAliasAnalysis("P1", "P1-A", from).Select(x => $"{x.PartNumber} {x.Qty1}")));
             // The alias call rolled the variant's stocktake up onto the master.
             Assert.Equal("STOCK ADJUSTMENT 2,STOCKTAKE 3", string.Join(",", Inventories.GetItemAdjAliasAnalysis("P1", "NA", from).Select(x => $"{x.TransNo} {x.Qty1}").OrderBy(x => x)));
+            // A stored date that reads as no date fails the read, and the failure reaches the caller.
+            Adj("P1", "not a date", "STOCK ADJUSTMENT", "adjust", 1);
+            Assert.Throws<System.Data.SqlClient.SqlException>(() => Inventories.GetItemAdjAnalysis("P1", from, false));
         }
 
         [Fact]

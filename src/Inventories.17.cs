@@ -720,10 +720,9 @@ namespace MiraLin
                         // the next row.
                         try
                         {
-                            // Convert.ToDateTime parses the text with the current culture. The
-                            // result usually has an unspecified kind, which ToUniversalTime treats
-                            // as local time, so the date can move by a day near midnight.
-                            DateTime dt = Convert.ToDateTime(sdate).ToUniversalTime();
+                            // Convert.ToDateTime parses the text with the current culture, and
+                            // the date is kept as stored, whatever the server's time zone.
+                            DateTime dt = Convert.ToDateTime(sdate);
                             // ToShortDateString drops the time and formats the date in the current
                             // culture before the text is written back.
                             string sD = dt.ToShortDateString();

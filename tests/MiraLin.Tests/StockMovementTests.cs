@@ -179,7 +179,11 @@ namespace MiraLin.Tests
         public void FormatADJDatesRewritesDatesAsShortDates()
         {
             var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var tz = Environment.GetEnvironmentVariable("TZ");
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            // East of UTC, where a date at midnight falls on the day before in UTC.
+            Environment.SetEnvironmentVariable("TZ", "Africa/Johannesburg");
+            TimeZoneInfo.ClearCachedData();
             try
             {
                 Adj("P1", "Mar 05 2024", "STOCKTAKE", "Stocktake", 1);
@@ -190,7 +194,12 @@ namespace MiraLin.Tests
                 using (var db = new MelvinixDataContext())
                     Assert.Equal(new[] { "3/5/2024", "12/31/2024", "", "not a date" }, db.InventoryTransactions.OrderBy(x => x.ID).Select(x => x.DateTime).ToArray());
             }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -44,18 +44,19 @@ namespace MiraLin
                     BOorders.BOnumber = item.T.BONumber;
                     BOorders.CustName = item.T.CustomerName;
                     BOorders.CustNo = item.T.CustomerNumber;
-                    BOorders.DeliveredDate = (DateTime) item.B.DeliverDate;
-                    BOorders.GRVDate = (DateTime) item.B.GRVDate;
+                    // A step with no date yet reads as DateTime.MinValue.
+                    BOorders.DeliveredDate = item.B.DeliverDate ?? DateTime.MinValue;
+                    BOorders.GRVDate = item.B.GRVDate ?? DateTime.MinValue;
                     BOorders.GRVNo = item.B.GRVNumber;
                     BOorders.InvoiceNo = item.B.InvoiceNumber;
-                    BOorders.OrderDate = (DateTime) item.B.OrderPlacedDate;
+                    BOorders.OrderDate = item.B.OrderPlacedDate ?? DateTime.MinValue;
                     BOorders.PONo = item.T.OrderNumber;
                     // Convert.ToInt32 turns the stored quantities into whole numbers for the
                     // report object.
                     BOorders.Received = Convert.ToInt32(item.B.ReceivedQty);
                     BOorders.Required = Convert.ToInt32(item.B.RequiredQty);
-                    BOorders.ExpectedDate = (DateTime) item.B.ExpectedDate;
-                    BOorders.RequiredDate = (DateTime)item.B.ExpectedDate;
+                    BOorders.ExpectedDate = item.B.ExpectedDate ?? DateTime.MinValue;
+                    BOorders.RequiredDate = item.B.ExpectedDate ?? DateTime.MinValue;
 
                     Orders.Add(BOorders);
 
@@ -336,7 +337,7 @@ namespace MiraLin
                                  Active = Convert.ToBoolean(T.Active),
                                  ConsOHqty = T.ConsOHQty,
                                  OnHandQty = (double)T.OnHandQty,
-                                 OnOrderQty = (double)T.OnOrderQty,
+                                 OnOrderQty = T.OnOrderQty ?? 0,
                                  Remove = false,
                                  Select = false,
                                  Warehouse = T.WareHouse.Trim().ToUpper()

@@ -261,6 +261,10 @@ namespace MiraLin.Tests
                 new object[] { bo[0].BOnumber, bo[0].BODate, bo[0].CustNo, bo[0].CustName, bo[0].PONo, bo[0].GRVNo, bo[0].InvoiceNo, bo[0].Required, bo[0].Received,
                     bo[0].OrderDate, bo[0].ExpectedDate, bo[0].RequiredDate, bo[0].GRVDate, bo[0].DeliveredDate });
             Assert.Equal(3, bo[1].Required);
+            // A line not yet ordered or received has no dates to show.
+            Db.Exec("INSERT INTO InventoryBackOrderLine (BONumber, PartNumber, RequiredQty) VALUES ('BO2', 'P3', 1)");
+            var open = GetItemBOrders("P3").Single();
+            Assert.Equal(new[] { DateTime.MinValue, DateTime.MinValue, DateTime.MinValue, DateTime.MinValue }, new[] { open.OrderDate, open.ExpectedDate, open.GRVDate, open.DeliveredDate });
         }
 
         [Fact]

@@ -57,6 +57,8 @@ namespace MiraLin.Tests
             Assert.Equal(new[] { 4.0, 6 }, whs.Select(x => x.OnHandQty));
             Assert.Equal(new[] { 1.5, 2 }, whs.Select(x => x.OnOrderQty));
             Assert.True(whs.All(x => x.Active && !x.Select && !x.Remove));
+            WH("A3", "CPT", 1, null);
+            Assert.Equal(0, Inventories.GetItemWareHouses("A3").Single().OnOrderQty);
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace MiraLin.Tests
             WH("A1", "main", 6, 2); WH("A1", " DEPOT ", 4, 1.5); WH("A2", "JHB", 4);
 
             Inventories.UpdateInventoryNotes("A1", "Keep dry");
-            Inventories.UpdateInventoryNotes("ZZ", "lost");
+            Assert.Throws<NullReferenceException>(() => Inventories.UpdateInventoryNotes("ZZ", "lost"));
             Assert.Equal("Keep dry", Inventories.GetItemNotes("A1"));
             Assert.Null(Inventories.GetItemNotes("A2"));
             Assert.Null(Inventories.GetItemNotes("ZZ"));
@@ -57,6 +57,8 @@ namespace MiraLin.Tests
             Assert.Equal(new[] { 4.0, 6 }, whs.Select(x => x.OnHandQty));
             Assert.Equal(new[] { 1.5, 2 }, whs.Select(x => x.OnOrderQty));
             Assert.True(whs.All(x => x.Active && !x.Select && !x.Remove));
+            WH("A3", "CPT", 1, null);
+            Assert.Equal(0, Inventories.GetItemWareHouses("A3").Single().OnOrderQty);
         }
 
         [Fact]

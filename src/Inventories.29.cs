@@ -416,10 +416,10 @@ namespace MiraLin
 
                     // Parts that appear in transactions but not in Inventories are dropped.
                     // Expected consignment on-hand is GRV minus invoices minus credits, floored at
-                    // zero: GRV 20, invoiced 12 and credited 3 gives 5. VarCost uses the unfloored
-                    // balance. With ConsOHQty 4, balance 5 and cost 10, VarCost is 50. A balance
-                    // of -2 at the same cost gives -20, and VarCost is 0 whenever ConsOHQty equals
-                    // the balance exactly.
+                    // zero: GRV 20, invoiced 12 and credited 3 gives 5. VarCost values the
+                    // unfloored balance less ConsOHQty. With ConsOHQty 4, balance 5 and cost 10,
+                    // VarCost is 10. A balance of -2 at the same cost gives -60, and VarCost is 0
+                    // whenever ConsOHQty equals the balance exactly.
                     var filteredAnalysis = consStats
                                             .Where(c => inventoryLookup.ContainsKey(c.PartNumber)) // Only keep matching parts
                                             .Select(c => new ConsignmentStockAnalize
@@ -434,7 +434,7 @@ namespace MiraLin
                                                 ExpectedConsOHQty = c.GRVQty - c.INVQty - c.CredQty < 0 ? 0 : c.GRVQty - c.INVQty - c.CredQty,
                                                 Cost = c.Cost,
                                                 VarCost = inventoryLookup[c.PartNumber].ConsOHQty != c.GRVQty - c.INVQty - c.CredQty
-                                                          ? c.Cost * (c.GRVQty - c.INVQty - c.CredQty) : 0
+                                                          ? c.Cost * (c.GRVQty - c.INVQty - c.CredQty - inventoryLookup[c.PartNumber].ConsOHQty) : 0
                                             }).ToList();
 
                     // OwnOHQty reads OnHandQty.Value, so a null on-hand quantity throws while this

@@ -262,9 +262,9 @@ namespace MiraLin.Tests
             Assert.Equal(new[] { "C1 CREDIT 1", "C1 GRV 10", "C1 INVOICE 3", "ZZ CCV 2" },
                 rows.Select(x => x["PartNumber"] + " " + x["DocType"] + " " + x["TransQty"]).OrderBy(x => x));
 
-            // Expected 10 - 3 - 1 = 6 against 4 on hand, at the average GRV cost of 2.
+            // Expected 10 - 3 - 1 = 6 against 4 on hand: 2 short at the average GRV cost of 2.
             var lines = ReadAndDelete(Inv.ConsignmentStockAnalyze());
-            Assert.Equal(new[] { "ItemCode,OwnOHQty,ConsGRVQty,ConsInvQty,ConsCreditQty,ConsOHQty,ExpectedConsOHQty,CostPrice,VarianceCost", "C1,2,10,3,1,4,6,2,12" }, lines);
+            Assert.Equal(new[] { "ItemCode,OwnOHQty,ConsGRVQty,ConsInvQty,ConsCreditQty,ConsOHQty,ExpectedConsOHQty,CostPrice,VarianceCost", "C1,2,10,3,1,4,6,2,4" }, lines);
         }
 
         [Fact]

@@ -355,9 +355,9 @@ namespace MiraLin
                                 AliasItemList aItem = new AliasItemList();
                                 aItem.PartNumber = inv.PartNumber == null ? "NA" : inv.PartNumber;
                                 aItem.Description = inv.Description == null ? "NA" : inv.Description;
-                                var myOH = inv.OnHandQty ?? 0;
                                 // A null on-hand quantity counts as 0.
-                                aItem.CurrentOHQty = inv.OnHandQty ?? 0;
+                                var myOH = inv.OnHandQty ?? 0;
+                                aItem.CurrentOHQty = myOH;
                                 aItem.CurrentConsOHQty = inv.ConsOHQty;
                                 aItem.AliasItemCount = inv.InventoryAlias.Count == 0 ? 0 : inv.InventoryAlias.Count;
                                 aItem.AliasOH = inv.InventoryAlias.Count == 0 ? 0 : inv.InventoryAlias.Sum(a => a.OnHandQty);

@@ -1,5 +1,5 @@
 /*
- * Stock count types. Inventories.8.cs imports ListInventoryforCount's members with using static;
+ * Stock count types. Inventories_SupplierConsignmentItem.cs imports ListInventoryforCount's members with using static;
  * the library uses none of them yet.
  */
 namespace MiraLin

@@ -354,7 +354,7 @@ namespace MiraLin.Classes
                     // Stores the rounded running total on the row named by JournalID, one call per
                     // row in date order. Rows that share a JournalDate follow whatever order the
                     // database returns for them.
-                    var _bal_Jour = MelvinixDataLib.FinancialDL.UpdateCustomerJournalBalance(_rl.JournalID, Math.Round(_amount, 2));
+                    FinancialDL.UpdateCustomerJournalBalance(_rl.JournalID, Math.Round(_amount, 2));
                     _cnt += 1;
                 }
 
@@ -446,7 +446,7 @@ namespace MiraLin.Classes
                             _balance = Math.Round(_amount, 2);
                             // Every row from the anchor onward is written back, including the
                             // anchor row, which receives its own rounded stored value.
-                            var _bal_Jour = MelvinixDataLib.FinancialDL.UpdateCustomerJournalBalance(_rl.JournalID, Math.Round(_amount, 2));
+                            FinancialDL.UpdateCustomerJournalBalance(_rl.JournalID, Math.Round(_amount, 2));
                             _cnt += 1;
                         }
                     }
@@ -551,7 +551,7 @@ namespace MiraLin.Classes
                         _amount = _balance + (_cramount - _dbamount);
                     }
                     _balance = Math.Round(_amount, 2);
-                    var _bal_Jour = MelvinixDataLib.FinancialDL.UpdateCustomerLegalJournalBalance(_rl.JournalKey, Math.Round(_amount, 2));
+                    FinancialDL.UpdateCustomerLegalJournalBalance(_rl.JournalKey, Math.Round(_amount, 2));
                     _cnt += 1;
                 }
 

@@ -176,19 +176,19 @@ namespace MiraLin.Classes
         /// </summary>
         public static double GetCustInvoiceTotals(string CustNumber)
         {
-            double LastInvoiceTotal = 0;
+            double InvoiceTotal = 0;
 
             using (MelvinixDataContext FDC = new MelvinixDataContext())
             {
                 // Any exception in the sum is caught and discarded, leaving the result at 0; a
                 // customer with no invoices also gives 0.
                 if (FDC.InvoiceHeaders.Any(x => x.CustomerNumber == CustNumber))
-                    try { LastInvoiceTotal = (double)FDC.InvoiceHeaders.Where(x => x.CustomerNumber == CustNumber).Sum(x => x.Inclusive); } catch (Exception ex) { }
+                    try { InvoiceTotal = (double)FDC.InvoiceHeaders.Where(x => x.CustomerNumber == CustNumber).Sum(x => x.Inclusive); } catch (Exception) { }
                 else
-                    LastInvoiceTotal = 0;
+                    InvoiceTotal = 0;
             }
 
-            return LastInvoiceTotal;
+            return InvoiceTotal;
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace MiraLin.Classes
                 // With no invoices the result is "SYS"; if the lookup throws, the exception is
                 // swallowed and the empty string set above is returned.
                 if (FDC.InvoiceHeaders.Any(x => x.CustomerNumber == CustNumber))
-                    try { LastSalesPerson = (string)FDC.InvoiceHeaders.Where(x => x.CustomerNumber == CustNumber).OrderByDescending(x => x.InvID).Take(1).ToList()[0].Salesman; } catch (Exception ex) { }
+                    try { LastSalesPerson = FDC.InvoiceHeaders.Where(x => x.CustomerNumber == CustNumber).OrderByDescending(x => x.InvID).Take(1).ToList()[0].Salesman; } catch (Exception) { }
                 else
                     LastSalesPerson = "SYS";
             }
@@ -247,7 +247,7 @@ namespace MiraLin.Classes
                         }
 
                     }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
             }
 
 
@@ -295,7 +295,7 @@ namespace MiraLin.Classes
                    
                 }
                     
-                catch (Exception ex) { }
+                catch (Exception) { }
             }
 
             return LstPrev;
@@ -398,12 +398,12 @@ namespace MiraLin.Classes
                                     Designation = x.Designation
                                 }).OrderBy(x => x.Designation).ToList();
 
-                var Custd = FDC.Customers.Where(x => x.CustomerNumber == CustNumber).Select(C => C.EmailAddress).FirstOrDefault();
+                var ProfileEmail = FDC.Customers.Where(x => x.CustomerNumber == CustNumber).Select(C => C.EmailAddress).FirstOrDefault();
 
                 // The profile address is added only when the customer exists and the column is not
                 // null; an empty string would still be added.
-                if (Custd != null)
-                    LstCustEmail.Add(new CustEMails() { eMail = Custd.ToString(), Designation = "Profile" });
+                if (ProfileEmail != null)
+                    LstCustEmail.Add(new CustEMails() { eMail = ProfileEmail.ToString(), Designation = "Profile" });
             }
 
             return LstCustEmail;
@@ -472,10 +472,10 @@ namespace MiraLin.Classes
             {
 
 
-                var Custd = FDC.Suppliers.Where(x => x.SupplierNumber == SuppNumber).Select(C => C.EmailAddress).FirstOrDefault();
+                var ProfileEmail = FDC.Suppliers.Where(x => x.SupplierNumber == SuppNumber).Select(C => C.EmailAddress).FirstOrDefault();
 
-                if (Custd != null)
-                    LstCustEmail.Add(new CustEMails() { eMail = Custd.ToString(), Designation = "Profile" });
+                if (ProfileEmail != null)
+                    LstCustEmail.Add(new CustEMails() { eMail = ProfileEmail.ToString(), Designation = "Profile" });
             }
 
             return LstCustEmail;

@@ -29,7 +29,7 @@ namespace MiraLin
             {
                 // ToList runs the query while the context is still open, so nothing is enumerated
                 // after the using block disposes it.
-                var invoicedocitems = dc.CCVLines
+                list = dc.CCVLines
                     .Join(dc.CCVHeaders, T => T.CCVNumber, B => B.CCVNumber, (T, B) => new { T, B })
                     .Where(e => e.T.PartNumber == Partnumber)
                     .Select(d => new ItemCCVHistory
@@ -46,8 +46,6 @@ namespace MiraLin
                         Processed = d.B.Processed
                     })
                     .ToList();
-
-                list = invoicedocitems;
             }
 
 
@@ -64,7 +62,7 @@ namespace MiraLin
 
             using (var dc = new MelvinixDataLib.MelvinixDataContext())
             {
-                var invoicedocitems = dc.CreditNoteLines
+                list = dc.CreditNoteLines
                  .Join(dc.CreditNoteHeaders, T => T.CreditNoteNumber, B => B.CreditNoteNumber, (T, B) => new { T, B })
                     .Where(e => e.T.PartNumber == Partnumber)
                     .Select(d => new ItemCreditHistory
@@ -78,7 +76,6 @@ namespace MiraLin
                         Warehouse = d.B.Warehouse.Trim()
                     })
                     .ToList();
-                list = invoicedocitems;
             }
 
 

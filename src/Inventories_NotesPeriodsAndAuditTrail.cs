@@ -40,7 +40,7 @@ namespace MiraLin
                     context.SubmitChanges();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw;
             }
@@ -127,7 +127,7 @@ namespace MiraLin
                     dt = context.Parameters.Select(T => (DateTime) T.PerStartLast01).Single();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -185,7 +185,7 @@ namespace MiraLin
                     iPeriod = -1;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             return iPeriod;
@@ -210,7 +210,7 @@ namespace MiraLin
                     dt = context.Parameters.Select(param => (DateTime)param.PerStartThis01).Single();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -330,7 +330,7 @@ namespace MiraLin
                 // duplicates. If the query fails, the failure reaches the caller.
                 itemList = GetItemMonthlyMovement(PartNumber, firstMonth).ToDictionary(m => m.N);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw;
             }

@@ -730,7 +730,7 @@ namespace MiraLin
                             // spliced into the SQL text.
                             db.ExecuteCommand("UPDATE InventoryTransaction set DateTime = {0} where ID = {1}", sD, ch.ID);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         { }
                     }
                 }

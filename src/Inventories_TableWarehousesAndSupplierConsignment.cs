@@ -174,7 +174,7 @@ namespace MiraLin
 
                     // Only closed, non-cancelled invoices with a closed date on or after FromDate
                     // count toward usage.
-                    var InvoiceLine = (from InvL in FX.InvoiceLines
+                    var invoiceRows = (from InvL in FX.InvoiceLines
                                        where InvL.PartNumber == item.ItemCode
                                        join InvH in FX.InvoiceHeaders on InvL.InvoiceNumber equals InvH.InvoiceNumber
                                        where InvH.TransactionClosed == true && InvH.Cancelled == false && InvH.ClosedDate >= FromDate
@@ -182,9 +182,9 @@ namespace MiraLin
 
                     // Quantity gives total usage, while InvQty and ConsQty split it into own and
                     // consignment parts.
-                    item.InvoiceQty = (double)InvoiceLine.Sum(x => x.Quantity);
-                    item.OwnQty = (double)InvoiceLine.Sum(x => x.InvQty);
-                    item.ConsQty = (double)InvoiceLine.Sum(x => x.ConsQty);
+                    item.InvoiceQty = (double)invoiceRows.Sum(x => x.Quantity);
+                    item.OwnQty = (double)invoiceRows.Sum(x => x.InvQty);
+                    item.ConsQty = (double)invoiceRows.Sum(x => x.ConsQty);
                     // Since the count fields were copied from on-hand values above, both variances
                     // come out as 0 here.
                     item.ConsVarQty = item.ConsCountQty - item.ConsOHQty;

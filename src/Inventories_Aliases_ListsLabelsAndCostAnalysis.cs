@@ -98,7 +98,6 @@ namespace MiraLin
         /// </summary>
         public static void ChangeAliasWHAllTransactions(string AliasItemcode, string Warehouse, string NewWarehouse)
         {
-            MelvinixDataLib.AuditTrail AuditTrail = new MelvinixDataLib.AuditTrail();
             using (MelvinixDataContext MyDB = new MelvinixDataContext())
             {
                 MyDB.ExecuteCommand(@"UPDATE GRVLine SET Warehouse = {0} WHERE AliasItemcode = {1} AND Warehouse = {2}", NewWarehouse.Trim(), AliasItemcode, Warehouse.Trim());
@@ -138,7 +137,7 @@ namespace MiraLin
         {
             using (MelvinixDataContext MyDB = new MelvinixDataContext())
             {
-                var qry = (from x in MyDB.InventoryAlias
+                return (from x in MyDB.InventoryAlias
                            where x.Alias == Itemcode
                            select new InventoryAliasList
                            {
@@ -152,7 +151,6 @@ namespace MiraLin
                                MasterItemCode = Itemcode,
                                Qty = 0
                            }).FirstOrDefault();
-                return qry;
             }
         }
 

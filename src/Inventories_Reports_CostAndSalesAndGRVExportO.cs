@@ -24,13 +24,13 @@ namespace MiraLin
         /// </summary>
         public static Double[] GetItemCostAndSalesAfter(DateTime DateFrom, string ItemCode, string AliasItemcode, bool AllSuppliers, string Suppliernumber)
         {
-            double[] GetDouble = new double[6];
-            GetDouble[0] = 0;
-            GetDouble[1] = 0;
-            GetDouble[2] = 0;
-            GetDouble[3] = 0;
-            GetDouble[4] = 0;
-            GetDouble[5] = 0;
+            double[] Totals = new double[6];
+            Totals[0] = 0;
+            Totals[1] = 0;
+            Totals[2] = 0;
+            Totals[3] = 0;
+            Totals[4] = 0;
+            Totals[5] = 0;
 
             using (MelvinixDataContext DC = new MelvinixDataContext())
             {
@@ -45,22 +45,22 @@ namespace MiraLin
                 {
                     // Credited quantity is netted off per line, so Quantity 10 with CreditQty 3
                     // adds 7, and slot 1 gains 7 × LastReceivedCost (7 × 12.5 = 87.5).
-                    GetDouble[0] = GetDouble[0] + ((double)TotalItem.InvL.Quantity - (double)TotalItem.InvL.CreditQty);
-                    GetDouble[1] = GetDouble[1] + (((double)TotalItem.InvL.Quantity - (double)TotalItem.InvL.CreditQty) * (double)TotalItem.InvL.LastReceivedCost);
+                    Totals[0] = Totals[0] + ((double)TotalItem.InvL.Quantity - (double)TotalItem.InvL.CreditQty);
+                    Totals[1] = Totals[1] + (((double)TotalItem.InvL.Quantity - (double)TotalItem.InvL.CreditQty) * (double)TotalItem.InvL.LastReceivedCost);
                 }
 
                 // Only processed, uncancelled transfers dated on or after DateFrom are counted.
                 var IBTsPlusCost = DC.TransfersIBTHeaders.Where(x => x.IBTDate >= DateFrom && x.Processed == true && x.TransactionCancelled == false)
                 .Join
                     (DC.TransfersIBTLines.Where(x => x.AliasItemcode == AliasItemcode && x.PartNumber == ItemCode),
-                        IVH => IVH.IBTNumber, InvL => InvL.IBTNumber, (IVH , InvL) => new { IVH, InvL });
+                        IBTH => IBTH.IBTNumber, IBTL => IBTL.IBTNumber, (IBTH , IBTL) => new { IBTH, IBTL });
 
                 foreach (var TotalItem in IBTsPlusCost)
                 {
                     // On-hand and consignment transfer quantities are added together, and both are
                     // valued at the line's UnitCost.
-                    GetDouble[2] = GetDouble[2] + ((double)TotalItem.InvL.OHTransQty + (double)TotalItem.InvL.ConsTransQty);
-                    GetDouble[3] = GetDouble[3] + (((double)TotalItem.InvL.OHTransQty + (double)TotalItem.InvL.ConsTransQty) * (double)TotalItem.InvL.UnitCost);
+                    Totals[2] = Totals[2] + ((double)TotalItem.IBTL.OHTransQty + (double)TotalItem.IBTL.ConsTransQty);
+                    Totals[3] = Totals[3] + (((double)TotalItem.IBTL.OHTransQty + (double)TotalItem.IBTL.ConsTransQty) * (double)TotalItem.IBTL.UnitCost);
                 }
 
                 // When AllSuppliers is false, credits are limited to Suppliernumber; otherwise
@@ -70,13 +70,13 @@ namespace MiraLin
                     var CCVPlusCost = DC.CCVHeaders.Where(x => x.CCVDate >= DateFrom && x.Processed == true && x.SupplierNumber == Suppliernumber)
                         .Join
                         (DC.CCVLines.Where(x => x.AliasItemcode == AliasItemcode && x.PartNumber == ItemCode),
-                            IVH => IVH.CCVNumber, InvL => InvL.CCVNumber, (IVH , InvL) => new { IVH, InvL });
+                            CCVH => CCVH.CCVNumber, CCVL => CCVL.CCVNumber, (CCVH , CCVL) => new { CCVH, CCVL });
 
                     foreach (var TotalItem in CCVPlusCost)
                     {
-                        GetDouble[4] = GetDouble[4] + (double)TotalItem.InvL.Quantity;
+                        Totals[4] = Totals[4] + (double)TotalItem.CCVL.Quantity;
                         // Credits are valued at UnitPrice rather than at a cost field.
-                        GetDouble[5] = GetDouble[5] + ((double)TotalItem.InvL.Quantity * (double)TotalItem.InvL.UnitPrice);
+                        Totals[5] = Totals[5] + ((double)TotalItem.CCVL.Quantity * (double)TotalItem.CCVL.UnitPrice);
                     }
                 }
                 else
@@ -84,17 +84,17 @@ namespace MiraLin
                     var CCVPlusCost = DC.CCVHeaders.Where(x => x.CCVDate >= DateFrom && x.Processed == true)
                         .Join
                         (DC.CCVLines.Where(x => x.AliasItemcode == AliasItemcode && x.PartNumber == ItemCode),
-                            IVH => IVH.CCVNumber, InvL => InvL.CCVNumber, (IVH , InvL) => new { IVH, InvL });
+                            CCVH => CCVH.CCVNumber, CCVL => CCVL.CCVNumber, (CCVH , CCVL) => new { CCVH, CCVL });
 
                     foreach (var TotalItem in CCVPlusCost)
                     {
-                        GetDouble[4] = GetDouble[4] + (double)TotalItem.InvL.Quantity;
-                        GetDouble[5] = GetDouble[5] + ((double)TotalItem.InvL.Quantity * (double)TotalItem.InvL.UnitPrice);
+                        Totals[4] = Totals[4] + (double)TotalItem.CCVL.Quantity;
+                        Totals[5] = Totals[5] + ((double)TotalItem.CCVL.Quantity * (double)TotalItem.CCVL.UnitPrice);
                     }
                 }
             }
 
-            return GetDouble;
+            return Totals;
         }
 
         /// <summary>
@@ -105,22 +105,22 @@ namespace MiraLin
         {
             var records = new List<GRVExportItem>();
 
-            foreach (var Invoice in GRVFilterData)
+            foreach (var GRVItem in GRVFilterData)
             {
-                foreach (var Filterinvoiceitem in Invoice.FilterItems)
+                foreach (var TypeGroup in GRVItem.FilterItems)
                 {
-                    foreach (var Filteritem in Filterinvoiceitem.ItemsDetail)
+                    foreach (var Filteritem in TypeGroup.ItemsDetail)
                     {
                         // Looks up activity dates once per detail row to fill LastInvoiceDate and
                         // LastIBTDate.
-                        var records12 = GetItemActivityDates(Filteritem.ItemCode, Filteritem.AliasItemCode);
+                        var activityDates = GetItemActivityDates(Filteritem.ItemCode, Filteritem.AliasItemCode);
 
                         var itm = new GRVExportItem
                         {
-                            GRVNumber = Invoice.GRVNumber,
-                            GRVDate = Invoice.GRVDate,
-                            InvDate = Invoice.InvDate,
-                            SupplierName = Invoice.SupplierName,
+                            GRVNumber = GRVItem.GRVNumber,
+                            GRVDate = GRVItem.GRVDate,
+                            InvDate = GRVItem.InvDate,
+                            SupplierName = GRVItem.SupplierName,
                             ItemCode = Filteritem.ItemCode,
                             AliasItemCode = Filteritem.AliasItemCode,
                             InventoryType = Filteritem.InventoryType,
@@ -140,8 +140,8 @@ namespace MiraLin
                             Cost = Filteritem.Cost,
                             CurrentOHQty = Filteritem.CurrentOHQty,
                             IsLicensed = Inventories.IsSerialInvItem(Filteritem.ItemCode),
-                            LastInvoiceDate = records12.LastSellingDate,
-                            LastIBTDate = records12.LastIBTDate,
+                            LastInvoiceDate = activityDates.LastSellingDate,
+                            LastIBTDate = activityDates.LastIBTDate,
                             TotalGRVQty = 0,
                             TotalOut = 0,
                             TotalRemainder = 0,
@@ -190,9 +190,9 @@ namespace MiraLin
                     // outwards of 14 gives 10 and a remainder of 0. Outwards of 4 gives a
                     // remainder of 6, costing 6 × Cost. A negative sum gives 0, leaving the whole
                     // GRVQty as the remainder.
-                    var returnedAmountClamped = Math.Max(0.0, Math.Min(outwardsTotal, item.GRVQty));
+                    var outwardsClamped = Math.Max(0.0, Math.Min(outwardsTotal, item.GRVQty));
 
-                    item.TotalOut = returnedAmountClamped;
+                    item.TotalOut = outwardsClamped;
                     item.TotalRemainder = item.GRVQty - item.TotalOut;
                     item.TotalReturnCost = item.TotalRemainder * item.Cost;
                 }

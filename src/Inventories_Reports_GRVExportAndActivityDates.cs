@@ -76,11 +76,11 @@ namespace MiraLin
                 {
                     // IBTQty is already zero when ExcludeIBTUsage is set, so transfers then never
                     // count as gone out.
-                    double sumOfTerms = item.TotalCCVQty + item.IBTQty + item.SalesQty;
+                    double outwardsTotal = item.TotalCCVQty + item.IBTQty + item.SalesQty;
                     // With GRVQty 10, a sum of 12 gives TotalOut 10 and remainder 0, and a sum of
                     // 4 gives remainder 6 and cost 6 times Cost. A negative sum is clamped to 0,
                     // so the remainder then equals GRVQty.
-                    double cappedValue = Math.Max(0, Math.Min(sumOfTerms, item.GRVQty));
+                    double cappedValue = Math.Max(0, Math.Min(outwardsTotal, item.GRVQty));
                     item.TotalOut = cappedValue;
                     item.TotalRemainder = item.GRVQty - item.TotalOut;
                     item.TotalReturnCost = item.TotalRemainder * item.Cost;
@@ -110,7 +110,7 @@ namespace MiraLin
                     select header.ClosedDate)
                     .FirstOrDefault();
 
-                // 2) Last IBT Date
+                // Last IBT Date
                 var lastIBTDate =
                     (from line in db.TransfersIBTLines
                         join header in db.TransfersIBTHeaders
@@ -150,7 +150,7 @@ namespace MiraLin
 
             using (var db = new MelvinixDataContext())
             {
-                // 2) Last Invoice Date
+                // Last Invoice Date
                 lastSellingDate =
                     (from line in db.InvoiceLines
                         join header in db.InvoiceHeaders

@@ -366,7 +366,7 @@ namespace MiraLin
                             // Slots 0, 2 and 4 hold the sales, IBT and CCV quantities after the
                             // GRV date, and the odd slots are not read here; the initial zeros are
                             // replaced by the array the call returns.
-                            double[] InvCalcs = new double[2 + 2 + 2];
+                            double[] InvCalcs = new double[6];
                             InvCalcs[0] = 0;
                             InvCalcs[1] = 0;
                             InvCalcs[2] = 0;

@@ -41,12 +41,12 @@ namespace MiraLin
             // its own array.
             double[] Results= new double[6];
             int Months = 12;
-            var EndDate = System.DateTime.Now;
-            var StartDate = System.DateTime.Now;
+            var EndDate = DateTime.Now;
+            var StartDate = DateTime.Now;
 
-            var ForeStarDate = System.DateTime.Now;
-            var ForeEndDate = System.DateTime.Now;
-            var NowDate = System.DateTime.Now;
+            var ForeStarDate = DateTime.Now;
+            var ForeEndDate = DateTime.Now;
+            var NowDate = DateTime.Now;
 
             using (MelvinixDataContext con = new MelvinixDataContext())
             {
@@ -57,7 +57,7 @@ namespace MiraLin
                     // The lookup below compares each stored part number, trimmed and upper-cased,
                     // with Itemcode exactly as passed, so callers must supply it already trimmed
                     // and in upper case.
-                    Inventories.Stock stock = new Inventories.Stock();
+                    Stock stock = new Stock();
 
                     //==================== Get Item Data ==================//
                     InventoryItem = con.Inventories.Where(x => x.PartNumber.ToUpper().Trim() == Itemcode).FirstOrDefault();
@@ -148,7 +148,7 @@ namespace MiraLin
 
                         //==================== Get Stock Values ==================//
                         //====================== Selling Months ==================//
-                        NowDate = System.DateTime.Now;
+                        NowDate = DateTime.Now;
                         NowDate = NowDate.AddMonths(1);
                         // Stepping forward a month and back a year lands on the month eleven
                         // months before the current one, and the window starts on its first day.
@@ -287,7 +287,7 @@ namespace MiraLin
                         // are the two earliest months of the window. Example: adjusted months of
                         // 30 and 25 give 55.
                         LeadDemand = FinalStats[0] + FinalStats[1];
-                        NowDate = System.DateTime.Now;
+                        NowDate = DateTime.Now;
                         NowDate = NowDate.AddYears(-1);
                         // The forecast window starts on the first day of the same month the sales
                         // window began and runs six months. GetStats uses it only to count
@@ -307,12 +307,12 @@ namespace MiraLin
                         stock.StockTurnRatio = Results[0];
 
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         throw;
                     }
                 }
-                catch (System.TimeoutException ex)
+                catch (TimeoutException)
                 {
 
                 }
@@ -326,7 +326,7 @@ namespace MiraLin
         /// less stock on order, then adds the gap between the reorder level and stock on hand. A
         /// failure leaves zeros in the slots not yet written.
         /// </summary>
-        public static double[] GetStats(System.DateTime ForecastStartDate, System.DateTime ForcastEndDate, int FP, double LTDemand, double[] StdDev, double[] Stats, Inventories.Stock stock)
+        public static double[] GetStats(DateTime ForecastStartDate, DateTime ForcastEndDate, int FP, double LTDemand, double[] StdDev, double[] Stats, Stock stock)
         {
             double[] Results = new double[6];
             try
@@ -401,7 +401,7 @@ namespace MiraLin
 
                 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -498,7 +498,7 @@ namespace MiraLin
         public class ItemPOHistory
         {
             public string OrderNumber { get; set; }
-            public System.DateTime OrderDate { get; set; }
+            public DateTime OrderDate { get; set; }
             public int Qty { get; set; }
             public double Price { get; set; }
             public double Inclusive { get; set; }
@@ -525,7 +525,7 @@ namespace MiraLin
             /// from 08:00 on one day to 10:30 one year, two months and three days later gives 1, 2,
             /// 3, 2, 30, 0, 0.
             /// </summary>
-            public static Inventories.DateTimeSpan CompareDates(DateTime date1, DateTime date2)
+            public static DateTimeSpan CompareDates(DateTime date1, DateTime date2)
             {
                 // Swapping first keeps every counting loop moving forward from the earlier date.
                 if (date2 < date1)
@@ -540,20 +540,20 @@ namespace MiraLin
                 int months = 0;
                 int days = 0;
 
-                Inventories.DateTimeSpan.Phase phase = Inventories.DateTimeSpan.Phase.Years;
-                Inventories.DateTimeSpan span = new Inventories.DateTimeSpan();
+                Phase phase = Phase.Years;
+                DateTimeSpan span = new DateTimeSpan();
 
-                while (phase != Inventories.DateTimeSpan. Phase.Done)
+                while (phase != Phase.Done)
                 {
                     switch (phase)
                     {
-                        case Inventories.DateTimeSpan.Phase.Years:
+                        case Phase.Years:
                             // Each test adds the running count plus one to the phase's fixed
                             // starting point rather than to a moving date. This way a start near a
                             // month end is clamped against that same start on every step.
                             if (current.AddYears(years + 1) > date2)
                             {
-                                phase = Inventories.DateTimeSpan.Phase.Months;
+                                phase = Phase.Months;
                                 // Once one more year would pass date2, current moves forward by
                                 // the years counted, and month counting starts from there.
                                 current = current.AddYears(years);
@@ -563,10 +563,10 @@ namespace MiraLin
                                 years++;
                             }
                             break;
-                        case Inventories.DateTimeSpan.Phase.Months:
+                        case Phase.Months:
                             if (current.AddMonths(months + 1) > date2)
                             {
-                                phase = Inventories.DateTimeSpan.Phase.Days;
+                                phase = Phase.Days;
                                 current = current.AddMonths(months);
                             }
                             else
@@ -574,15 +574,15 @@ namespace MiraLin
                                 months++;
                             }
                             break;
-                        case Inventories.DateTimeSpan.Phase.Days:
+                        case Phase.Days:
                             if (current.AddDays(days + 1) > date2)
                             {
                                 current = current.AddDays(days);
                                 // The leftover is under one day, so only its hour and smaller
                                 // parts are kept.
                                 var timespan = date2 - current;
-                                span = new Inventories.DateTimeSpan(years, months, days, timespan.Hours, timespan.Minutes, timespan.Seconds, timespan.Milliseconds);
-                                phase = Inventories.DateTimeSpan.Phase.Done;
+                                span = new DateTimeSpan(years, months, days, timespan.Hours, timespan.Minutes, timespan.Seconds, timespan.Milliseconds);
+                                phase = Phase.Done;
                             }
                             else
                             {
@@ -635,7 +635,7 @@ namespace MiraLin
         }
         public class ItemGRVHistory
         {
-            public System.DateTime GRVDate { get; set; }
+            public DateTime GRVDate { get; set; }
             public string GRVNo { get; set; }
             public string OrderNo { get; set; }
             public string Warehouse { get; set; }
@@ -646,18 +646,18 @@ namespace MiraLin
         }
         public class ItemInvoiceHistory
         {
-            public System.DateTime InvoiceDate { get; set; }
+            public DateTime InvoiceDate { get; set; }
             public string InvoiceNo { get; set; }
             public string Warehouse { get; set; }
             public double Qty { get; set; }
             public double UnitPrice { get; set; }
             public string Customer { get; set; }
-            public System.DateTime PayDate { get; set; }
+            public DateTime PayDate { get; set; }
             public string Receipt { get; set; }
         }
         public class ItemCreditHistory
         {
-            public System.DateTime CreditDate { get; set; }
+            public DateTime CreditDate { get; set; }
             public string CreditNoteNo { get; set; }
             public string Warehouse { get; set; }
             public double Qty { get; set; }
@@ -667,7 +667,7 @@ namespace MiraLin
         }
         public class ItemCCVHistory
         {
-            public System.DateTime CCVDate { get; set; }
+            public DateTime CCVDate { get; set; }
             public string CCVNo { get; set; }
             public string GRVNo { get; set; }
             public string Supplier { get; set; }
@@ -680,7 +680,7 @@ namespace MiraLin
         }
         public class ItemIBTHistory
         {
-            public System.DateTime IBTDate { get; set; }
+            public DateTime IBTDate { get; set; }
             public string IBTNo { get; set; }
             public string IBTTo { get; set; }
             public string AliasItemCode { get; set; }
@@ -693,7 +693,7 @@ namespace MiraLin
         }
         public class ItemAuditTrail
         {
-            public System.DateTime TrailDate { get; set; }
+            public DateTime TrailDate { get; set; }
             public string Username { get; set; }
             public string ActionType { get; set; }
             public string ObjectType { get; set; }
@@ -738,7 +738,7 @@ namespace MiraLin
                     con.ExecuteCommand("UPDATE Inventory SET OnOrderQty = {0} WHERE PartNumber = {1}", Convert.ToDouble(SOO), ItemCode);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // throw; passes the exception up with its stack intact, leaving the caller to
                 // decide whether to swallow it.

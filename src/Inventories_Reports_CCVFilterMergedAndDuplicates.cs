@@ -47,7 +47,7 @@ namespace MiraLin
         /// Builds the filter step by step from an always-true predicate, so with ByDate false and
         /// AllSuppliers true every claim header is returned, sorted by CCVDate.
         /// </summary>
-        public static List<CCVFilterItem> GetCCVFilterData(System.DateTime FromDate, System.DateTime ToDate, bool ByDate, bool AllSuppliers, string Suppliernumber)
+        public static List<CCVFilterItem> GetCCVFilterData(DateTime FromDate, DateTime ToDate, bool ByDate, bool AllSuppliers, string Suppliernumber)
         {
             List<CCVFilterItem> filteredCCVList = new List<CCVFilterItem>();
             System.Linq.Expressions.Expression<Func<MelvinixDataLib.CCVHeader, bool>> predicate = PredicateBuilder.True<MelvinixDataLib.CCVHeader>();
@@ -394,7 +394,7 @@ namespace MiraLin
                 // The Any subquery is translated into SQL; ToList loads the matching aliases
                 // before the projection runs in memory, so all rows are read before the using
                 // block disposes the context.
-                List<AliasItemNoMaster> result = fDB.InventoryAlias
+                return fDB.InventoryAlias
                     .Where(alias => !fDB.Inventories.Any(inv => inv.PartNumber == alias.Itemcode))
                     .ToList()
                     .Select(item => new AliasItemNoMaster
@@ -409,8 +409,6 @@ namespace MiraLin
                         OnHandQty = item.OnHandQty
                     })
                     .ToList();
-
-                return result; 
             }
         }
     }

@@ -26,7 +26,7 @@ namespace MiraLin
             double[] retVals = new double[2];
             using (MelvinixDataContext db = (externalConn != null) ? new MelvinixDataContext(externalConn) : new MelvinixDataContext())
             {
-                List<InventoryVarCost> invList = new List<InventoryVarCost>(); ;
+                List<InventoryVarCost> invList = new List<InventoryVarCost>();
 
                 // Only batches with stock left are loaded, oldest DateReceived first, so the loop
                 // below consumes stock first-in, first-out.
@@ -34,13 +34,13 @@ namespace MiraLin
                     .OrderBy(x => x.DateReceived)
                     .ToList();
 
-                // 2. Calculate Total Stock Qty locally
+                // Calculate Total Stock Qty locally
                 decimal availableQty = invList.Sum(x => x.Quantity);
 
                 Decimal QtyToDispatch = Quantity; // The quantity you want to deduct
                 double totalCost = 0;
 
-                // 3. Iterate through the in-memory list and apply changes directly to the objects
+                // Iterate through the in-memory list and apply changes directly to the objects
                 foreach (var stockItem in invList)
                 {
                     // Example: batches of 10 at 2.0 and 5 at 3.0 with Quantity 12. The first batch
@@ -49,7 +49,7 @@ namespace MiraLin
                     if (QtyToDispatch >= stockItem.Quantity)
                     {
                         // If we can totally wipe this batch
-                        totalCost += (double)(double)stockItem.Quantity * stockItem.ActualCost;
+                        totalCost += (double)stockItem.Quantity * stockItem.ActualCost;
 
                         QtyToDispatch -= stockItem.Quantity;
                         // The tracked entity is set to zero rather than deleted; SubmitChanges
@@ -62,7 +62,7 @@ namespace MiraLin
                         // Partial take: the batch keeps the rest and the loop stops, so newer
                         // batches are left untouched.
                         stockItem.Quantity = stockItem.Quantity - QtyToDispatch;
-                        totalCost += (double)(double)QtyToDispatch * stockItem.ActualCost;
+                        totalCost += (double)QtyToDispatch * stockItem.ActualCost;
                         QtyToDispatch = 0;
                         break;
                     }
@@ -102,15 +102,15 @@ namespace MiraLin
                             // GRV lines that match both the part number and that alias.
                             foreach (var Aitem in db.InventoryAlias.Where(x => x.Itemcode == item.ItemCode && x.OnHandQty > 0).Select(x => x.Alias).ToList())
                             {
-                                DateTime? tempSum;
+                                DateTime? lastDelivery;
                                 // Sorting by newest delivery date first makes FirstOrDefault
                                 // return the latest date. It is null when no GRV line matches, and
                                 // the row is then left unchanged.
-                                tempSum = db.GRVLines.Where(x => x.PartNumber.ToUpper().Trim() == item.ItemCode && x.AliasItemcode.ToUpper().Trim()==Aitem.ToUpper().Trim()).OrderByDescending(x=>x.GRVHeader.DeliveryDate).Select(x=>x.GRVHeader.DeliveryDate).FirstOrDefault();
+                                lastDelivery = db.GRVLines.Where(x => x.PartNumber.ToUpper().Trim() == item.ItemCode && x.AliasItemcode.ToUpper().Trim()==Aitem.ToUpper().Trim()).OrderByDescending(x=>x.GRVHeader.DeliveryDate).Select(x=>x.GRVHeader.DeliveryDate).FirstOrDefault();
                                 InventoryAlia itm = db.InventoryAlias.Where(x => x.Itemcode == item.ItemCode && x.Alias.ToUpper().Trim() == Aitem.ToUpper().Trim()).FirstOrDefault();
-                                if (itm != null && tempSum != null)
+                                if (itm != null && lastDelivery != null)
                                 {
-                                    itm.LastReceivedDate = ((DateTime)tempSum);
+                                    itm.LastReceivedDate = ((DateTime)lastDelivery);
                                     // Changes are saved row by row, so updates made before a later
                                     // failure stay saved.
                                     db.SubmitChanges();
@@ -119,12 +119,12 @@ namespace MiraLin
                         }
                         else
                         {
-                            DateTime? tempSum;
-                            tempSum = db.GRVLines.Where(x => x.PartNumber.ToUpper().Trim() == item.ItemCode).OrderByDescending(x => x.GRVHeader.DeliveryDate).Select(x => x.GRVHeader.DeliveryDate).FirstOrDefault();
+                            DateTime? lastDelivery;
+                            lastDelivery = db.GRVLines.Where(x => x.PartNumber.ToUpper().Trim() == item.ItemCode).OrderByDescending(x => x.GRVHeader.DeliveryDate).Select(x => x.GRVHeader.DeliveryDate).FirstOrDefault();
                             Inventory itm = db.Inventories.Where(x => x.PartNumber == item.ItemCode).FirstOrDefault();
-                            if (itm != null && tempSum != null)
+                            if (itm != null && lastDelivery != null)
                             {
-                                itm.LastReceivedDate = ((DateTime)tempSum);
+                                itm.LastReceivedDate = ((DateTime)lastDelivery);
                                 db.SubmitChanges();
                             }
                         }

@@ -492,9 +492,7 @@ namespace MiraLin
             /// </summary>
             public InventoryAliasAnalysisList()
             {
-                // The fully qualified MiraLin.Inventories.ItemAnalysis names the same nested type
-                // used by the IA property.
-                IA = new List<MiraLin.Inventories.ItemAnalysis>();
+                IA = new List<ItemAnalysis>();
             }
             public string MasterItemCode { get; set; }
             public string Alias { get; set; }

@@ -51,12 +51,12 @@ namespace MiraLin
         /// </summary>
         public static int GetBranchID()
         {
-            int strConnection = 0;
+            int branchID = 0;
             using (var db = new MelvinixDataContext())
             {
-                strConnection = (int)((from x in db.InventoryParameters select x.UserFieldF5).FirstOrDefault());
+                branchID = (int)((from x in db.InventoryParameters select x.UserFieldF5).FirstOrDefault());
             }
-            return strConnection;
+            return branchID;
         }
 
         /// <summary>

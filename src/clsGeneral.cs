@@ -302,7 +302,7 @@ namespace MiraLin
                 // lower-tail ratio on 1 − p with its sign flipped, and the central ratio is odd in
                 // p − 0.5, so NormInv(1 − p) = −NormInv(p). A NaN probability fails every test and
                 // returns 0.
-                double sRState;
+                double q;
                 double probabilityTemp = 0.0e0;
 
                 // Inputs at or below 0 and at or above 1 are clamped to the band edges, so 0 is
@@ -318,51 +318,51 @@ namespace MiraLin
                 }
                 if (probability < 0.02425e0)
                 {
-                    sRState = Math.Sqrt(-2.0e0 * Math.Log(probability));
-                    probabilityTemp = (((((-0.00778489400243029e0 * sRState +
+                    q = Math.Sqrt(-2.0e0 * Math.Log(probability));
+                    probabilityTemp = (((((-0.00778489400243029e0 * q +
                         -0.322396458041136e0) *
-                        sRState + -2.40075827716184e0) *
-                        sRState + -2.54973253934373e0) *
-                        sRState + 4.37466414146497e0) *
-                        sRState + 2.93816398269878e0) /
-                        ((((0.00778469570904146e0 * sRState + 0.32246712907004e0) *
-                        sRState + 2.445134137143e0) *
-                        sRState + 3.75440866190742e0) * sRState + 1.0e0);
+                        q + -2.40075827716184e0) *
+                        q + -2.54973253934373e0) *
+                        q + 4.37466414146497e0) *
+                        q + 2.93816398269878e0) /
+                        ((((0.00778469570904146e0 * q + 0.32246712907004e0) *
+                        q + 2.445134137143e0) *
+                        q + 3.75440866190742e0) * q + 1.0e0);
 
                 }
                 else if (probability <= 0.97575e0)
                 {
                     // In the central band, with q = p − 0.5 and r = q², the result is a ratio of
                     // polynomials in r multiplied by q, so p = 0.5 gives exactly 0.
-                    sRState = probability - 0.5e0;
-                    double tempMin = sRState * sRState;
-                    probabilityTemp = ((((((-39.6968302866538e0 * tempMin +
+                    q = probability - 0.5e0;
+                    double r = q * q;
+                    probabilityTemp = ((((((-39.6968302866538e0 * r +
                         220.946098424521e0) *
-                        tempMin + -275.928510446969e0) *
-                        tempMin + 138.357751867269e0) *
-                        tempMin + -30.6647980661472e0) *
-                        tempMin + 2.50662827745924e0) * sRState /
-                        (((((-54.4760987982241e0 * tempMin + 161.585836858041e0)
-                        * tempMin +
-                        -155.698979859887e0) * tempMin + 66.8013118877197e0) *
-                        tempMin + -13.2806815528857e0) * tempMin + 1.0e0));
+                        r + -275.928510446969e0) *
+                        r + 138.357751867269e0) *
+                        r + -30.6647980661472e0) *
+                        r + 2.50662827745924e0) * q /
+                        (((((-54.4760987982241e0 * r + 161.585836858041e0)
+                        * r +
+                        -155.698979859887e0) * r + 66.8013118877197e0) *
+                        r + -13.2806815528857e0) * r + 1.0e0));
                 }
                 else if (probability < 1.0e0)
                 {
                     // After the clamp, this branch only sees values strictly between 0.97575 and
                     // 1.
-                    sRState = Math.Sqrt(-2.0e0 * Math.Log(1.0e0 - probability));
+                    q = Math.Sqrt(-2.0e0 * Math.Log(1.0e0 - probability));
 
-                    probabilityTemp = -((((((-0.00778489400243029e0 * sRState +
+                    probabilityTemp = -((((((-0.00778489400243029e0 * q +
                         -0.322396458041136e0) *
-                        sRState + -2.40075827716184e0) *
-                        sRState + -2.54973253934373e0) *
-                        sRState + 4.37466414146497e0) *
-                        sRState + 2.93816398269878e0) /
-                        ((((0.00778469570904146e0 * sRState +
+                        q + -2.40075827716184e0) *
+                        q + -2.54973253934373e0) *
+                        q + 4.37466414146497e0) *
+                        q + 2.93816398269878e0) /
+                        ((((0.00778469570904146e0 * q +
                         0.32246712907004e0) *
-                        sRState + 2.445134137143e0) *
-                        sRState + 3.75440866190742e0) * sRState + 1.0e0));
+                        q + 2.445134137143e0) *
+                        q + 3.75440866190742e0) * q + 1.0e0));
                 }
 
                 return probabilityTemp;
@@ -501,7 +501,7 @@ namespace MiraLin
                     }
                     if (weeks > 1)
                     {
-                        if ((int)eddate.DayOfWeek != 0)
+                        if (eddate.DayOfWeek != DayOfWeek.Sunday)
                         { weeks = weeks -1; }
                     }
                     return weeks;

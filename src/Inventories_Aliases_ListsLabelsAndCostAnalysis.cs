@@ -138,19 +138,19 @@ namespace MiraLin
             using (MelvinixDataContext MyDB = new MelvinixDataContext())
             {
                 return (from x in MyDB.InventoryAlias
-                           where x.Alias == Itemcode
-                           select new InventoryAliasList
-                           {
-                               Alias = x.Alias,
-                               AliasBarcode = x.AliasBarcode,
-                               Colour = x.Colour,
-                               Size = x.Size,
-                               CurrentOnHand = x.OnHandQty,
-                               CurrentConsOnHand = x.ConsOnHandQty,
-                               Description = "",
-                               MasterItemCode = Itemcode,
-                               Qty = 0
-                           }).FirstOrDefault();
+                        where x.Alias == Itemcode
+                        select new InventoryAliasList
+                        {
+                            Alias = x.Alias,
+                            AliasBarcode = x.AliasBarcode,
+                            Colour = x.Colour,
+                            Size = x.Size,
+                            CurrentOnHand = x.OnHandQty,
+                            CurrentConsOnHand = x.ConsOnHandQty,
+                            Description = "",
+                            MasterItemCode = Itemcode,
+                            Qty = 0
+                        }).FirstOrDefault();
             }
         }
 

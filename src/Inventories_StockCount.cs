@@ -1,6 +1,6 @@
 /*
- * Stock count types. Inventories_SupplierConsignmentItem.cs imports ListInventoryforCount's members with using static;
- * the library uses none of them yet.
+ * Stock count types. Inventories_SupplierConsignmentItem.cs imports ListInventoryforCount's members
+ * with using static; the library uses none of them yet.
  */
 namespace MiraLin
 {
